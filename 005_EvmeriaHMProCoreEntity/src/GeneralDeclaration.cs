@@ -1,0 +1,9 @@
+namespace Evmeria.HMPro.Core.Entity
+{
+    /// <summary>
+    /// Genaral declaration
+    /// </summary>
+    public class GeneralDeclaration
+    {
+    }
+}
