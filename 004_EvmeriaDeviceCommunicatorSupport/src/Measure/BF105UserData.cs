@@ -1,4 +1,4 @@
-using Evmeria.DeviceCommunicator.SupportLib.Entity.General;
+using static Evmeria.DeviceCommunicator.SupportLib.Entity.General;
 using System;
 
 namespace Evmeria.DeviceCommunicator.SupportLib.Measure

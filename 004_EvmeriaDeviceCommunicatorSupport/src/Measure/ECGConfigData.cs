@@ -5,6 +5,8 @@ using System.Text;
 
 namespace Evmeria.DeviceCommunicator.SupportLib.Measure
 {
+    using HelperMethods = Evmeria.DeviceCommunicator.SerialSupportLib.Utility.HelperMethods;
+
     /// <summary>
     /// The ECG device's 256-byte configuration block, decoded field by field at fixed offsets. Each
     /// field's offset depends on the lengths of every field before it, so reordering or resizing a

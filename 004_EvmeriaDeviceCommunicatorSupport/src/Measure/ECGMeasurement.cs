@@ -5,6 +5,8 @@ using System.Text;
 
 namespace Evmeria.DeviceCommunicator.SupportLib.Measure
 {
+    using HelperMethods = Evmeria.DeviceCommunicator.SerialSupportLib.Utility.HelperMethods;
+
     /// <summary>
     /// One ECG measurement header. It is laid out like the configuration block but starts with a
     /// leading sequence byte, so every field sits at a different offset from ECGConfigData.

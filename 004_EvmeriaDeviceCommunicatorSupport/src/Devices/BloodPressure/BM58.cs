@@ -1,10 +1,11 @@
 namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
 {
     using Evmeria.DeviceCommunicator.BM70UsbLibrary;
+    using GeneralDeclaration = Evmeria.DeviceCommunicator.BM70UsbLibrary.GeneralDeclaration;
     using Evmeria.DeviceCommunicator.SerialSupportLib;
     using Evmeria.DeviceCommunicator.SerialSupportLib.Utility;
     using Evmeria.DeviceCommunicator.SupportLib.Entity;
-    using Evmeria.DeviceCommunicator.SupportLib.Entity.General;
+    using static Evmeria.DeviceCommunicator.SupportLib.Entity.General;
     using Evmeria.DeviceCommunicator.SupportLib.HelperMethods;
     using Evmeria.DeviceCommunicator.SupportLib.Measure;
     using Evmeria.DeviceCommunicator.UsbSupportLib;

@@ -2,7 +2,7 @@ using Evmeria.DeviceCommunicator.BM70UsbLibrary;
 using Evmeria.DeviceCommunicator.SerialSupportLib.Entity;
 using Evmeria.DeviceCommunicator.SerialSupportLib.Utility;
 using Evmeria.DeviceCommunicator.SupportLib.Entity;
-using Evmeria.DeviceCommunicator.SupportLib.Entity.General;
+using static Evmeria.DeviceCommunicator.SupportLib.Entity.General;
 using Evmeria.DeviceCommunicator.SupportLib.HelperMethods;
 using Evmeria.DeviceCommunicator.SupportLib.Measure;
 using System;
@@ -15,6 +15,7 @@ using System.Threading;
 namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
 {
     using HelperMethods = Evmeria.DeviceCommunicator.SerialSupportLib.Utility.HelperMethods;
+    using GeneralDeclaration = Evmeria.DeviceCommunicator.BM70UsbLibrary.GeneralDeclaration;
 
     public class BM75 : IBloodPressure
     {
@@ -477,6 +478,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
                             bloodPressureObservation.HSDDetacted = (ConversionMethods.ConvertToInt32(first8Bit.ToString().ToArray().GetValue(2)) == 1) ? true : false;
                             bloodPressureObservation.IsRegularHeartbitDetacted = (ConversionMethods.ConvertToInt32(first8Bit.ToString().ToArray().GetValue(0)) == 1) ? false : true;
                             bloodPressureObservation.IsValidSittingPossition = !CheckForHSD(dataOfMemoryZone2[i + 4]);
+                            bloodPressureObservation.HSDValue = !CheckForHSDHMPro(dataOfMemoryZone2[i + 4]);
                             var lastBit = first8Bit.ToString().ToArray().GetValue(7).ToString();
                             var lastpart = lastBit + Convert.ToString(dataOfMemoryZone2[i + 5], 2).ToString().PadLeft(8, '0');
                             bloodPressureObservation.Systolic = ConversionMethods.ConvertToInt32(Convert.ToInt32(lastpart, 2));

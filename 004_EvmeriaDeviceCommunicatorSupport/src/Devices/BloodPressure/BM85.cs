@@ -6,15 +6,15 @@ using System.Threading;
 using Evmeria.DeviceCommunicator.BM70UsbLibrary;
 using Evmeria.DeviceCommunicator.SerialSupportLib.Utility;
 using Evmeria.DeviceCommunicator.SupportLib.Entity;
-using Evmeria.DeviceCommunicator.SupportLib.Entity.General;
+using static Evmeria.DeviceCommunicator.SupportLib.Entity.General;
 using Evmeria.DeviceCommunicator.SupportLib.HelperMethods;
-using Evmeria.DeviceCommunicator.SupportLib.Library;
 using Evmeria.DeviceCommunicator.SupportLib.Measure;
 using Evmeria.DeviceCommunicator.UsbSupportLib;
 
 namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
 {
 	using HelperMethods = Evmeria.DeviceCommunicator.SerialSupportLib.Utility.HelperMethods;
+	using GeneralDeclaration = Evmeria.DeviceCommunicator.BM70UsbLibrary.GeneralDeclaration;
 
 	public class BM85 : IBloodPressure
 	{

@@ -1,9 +1,9 @@
-using Evmeria.DeviceCommunicator.SerialSupportLib.Enums.Structures;
+using static Evmeria.DeviceCommunicator.SerialSupportLib.Enums.Structures;
 using Evmeria.DeviceCommunicator.SerialSupportLib.Utility;
 using Evmeria.DeviceCommunicator.SupportLib;
 using Evmeria.DeviceCommunicator.SupportLib.Devices.ECG;
 using Evmeria.DeviceCommunicator.SupportLib.Entity;
-using Evmeria.DeviceCommunicator.SupportLib.Entity.General;
+using static Evmeria.DeviceCommunicator.SupportLib.Entity.General;
 using Evmeria.DeviceCommunicator.SupportLib.Measure;
 using Evmeria.DeviceCommunicator.UsbSupportLib;
 using System;
@@ -13,6 +13,8 @@ using System.Threading;
 
 namespace Evmeria.DeviceCommunicator.SupportLib.Devices.ECG
 {
+    using HelperMethods = Evmeria.DeviceCommunicator.SerialSupportLib.Utility.HelperMethods;
+
     /// <summary>
     /// ECG Mode of ME80 Device
     /// </summary>
@@ -226,7 +228,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.ECG
                 unsafe
                 {
                     // The first CommandData byte, 57, selects the delete action under command 17.
-                    fixed (byte* ptr = &usbRequest.CommandData.FixedElementField)
+                    fixed (byte* ptr = usbRequest.CommandData)
                     {
                         *ptr = 57;
                     }
@@ -474,7 +476,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.ECG
                 {
                     unsafe
                     {
-                        fixed (byte* ptr = &usbRequest.CommandData.FixedElementField)
+                        fixed (byte* ptr = usbRequest.CommandData)
                         {
                             *ptr = 56;
                         }
@@ -484,7 +486,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.ECG
                 {
                     unsafe
                     {
-                        fixed (byte* ptr = &usbRequest.CommandData.FixedElementField)
+                        fixed (byte* ptr = usbRequest.CommandData)
                         {
                             *ptr = 57;
                         }
@@ -580,7 +582,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.ECG
             usbRequest.ReadWriteCmd = 82;
             unsafe
             {
-                fixed (byte* ptr = &usbRequest.CommandData.FixedElementField)
+                fixed (byte* ptr = usbRequest.CommandData)
                 {
                     *ptr = 22;
                 }

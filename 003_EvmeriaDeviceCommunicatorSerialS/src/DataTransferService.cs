@@ -1,0 +1,175 @@
+using System;
+using System.Collections.Generic;
+using System.IO.Ports;
+using System.Linq;
+using System.Threading;
+using Evmeria.DeviceCommunicator.SerialSupportLib.Entity;
+using Evmeria.DeviceCommunicator.SerialSupportLib.Utility;
+
+namespace Evmeria.DeviceCommunicator.SerialSupportLib
+{
+    /// <summary>
+    /// Reads the blood pressure monitors that are on a serial cable: shake, ID confirm, record
+    /// count, each record, end of communication. Each step is tried three times.
+    /// </summary>
+    public class DataTransferService
+    {
+        private const int Attempts = 3;
+        private const int SleepInterval = 80;
+
+        public bool CheckIfBPDeviceIsConnected(string deviceIdentifierName, string portName)
+        {
+            using (SerialPortManager port = FindBPDevice(deviceIdentifierName, portName))
+            {
+                return port != null;
+            }
+        }
+
+        /// <summary>
+        /// Reads every record of the monitor whose ID confirm answers the expected name.
+        /// </summary>
+        public DataTransferDetails ReadBPData(string deviceIdentifierName, Enums.Enums.DeviceName deviceName, string lastPortName)
+        {
+            var details = new DataTransferDetails { connStatus = Enums.Enums.ConnectionStatus.Failure, allBPRecords = new List<recordStreamFormat>() };
+            GeneralDeclaration.currentDeviceClass = Enums.Enums.DeviceClass.BloodPressure;
+            GeneralDeclaration.currentDevice = deviceName;
+            GeneralDeclaration.deviceIdentifierName = deviceIdentifierName;
+            GeneralDeclaration.AllRecordContentSignal.Clear();
+            HelperMethods.WriteIntoMemoryLog($"Data transfer started for {deviceName} serial");
+            using (GeneralDeclaration.SpManager = FindBPDevice(deviceIdentifierName, lastPortName))
+            {
+                if (GeneralDeclaration.SpManager == null)
+                {
+                    HelperMethods.WriteIntoMemoryLog("Device not found");
+                    details.connErrorCode = Enums.Enums.ConnectionErrorCode.NoDeviceDetected;
+                    return details;
+                }
+
+                details.dataTransferPort = GeneralDeclaration.finalPort = GeneralDeclaration.SpManager.PortName;
+                GeneralDeclaration.CurrentBPSignal = Enums.Enums.SignalType.MemCount;
+                byte[] count = Exchange(GeneralDeclaration.SpManager, GeneralDeclaration.RecordCountSignal.Signal, GeneralDeclaration.ResponseTimeoutInMilliSeconds);
+                GeneralDeclaration.totalRecords = count == null ? 0 : count[0];
+                GeneralDeclaration.CurrentBPSignal = Enums.Enums.SignalType.MemContent;
+                for (int recordNumber = 1; count != null && recordNumber <= GeneralDeclaration.totalRecords; recordNumber++)
+                {
+                    var content = new recordContentSignal { RecordNumber = recordNumber };
+                    content.Record = Exchange(GeneralDeclaration.SpManager, content.Signal, GeneralDeclaration.ResponseTimeoutInMilliSeconds);
+                    if (content.Record == null)
+                    {
+                        count = null;
+                    }
+                    else
+                    {
+                        GeneralDeclaration.AllRecordContentSignal.Add(content);
+                    }
+                }
+
+                EndCommunication(GeneralDeclaration.SpManager);
+                if (count == null)
+                {
+                    HelperMethods.WriteIntoMemoryLog($"{GeneralDeclaration.CurrentBPSignal} : Timeout");
+                    details.connErrorCode = Enums.Enums.ConnectionErrorCode.DataTransferFailure;
+                    return details;
+                }
+            }
+
+            try
+            {
+                details.allBPRecords = GeneralDeclaration.AllRecordContentSignal.Select(content => new recordStreamFormat(content.Record)).ToList();
+                details.connStatus = Enums.Enums.ConnectionStatus.Success;
+            }
+            catch (Exception ex)
+            {
+                HelperMethods.ErrorLog(ex);
+                details.connErrorCode = Enums.Enums.ConnectionErrorCode.FormateDataError;
+            }
+
+            return details;
+        }
+
+        /// <summary>
+        /// The open port whose monitor answers the shake and the expected name: the given port, else
+        /// the last port that answered, else each serial port in turn; null when none does.
+        /// </summary>
+        private static SerialPortManager FindBPDevice(string deviceIdentifierName, string portName)
+        {
+            IEnumerable<string> candidates = !string.IsNullOrEmpty(portName) ? new[] { portName }
+                : new[] { GeneralDeclaration.finalPort }.Where(port => port != string.Empty).Concat(SerialPort.GetPortNames());
+            foreach (string candidate in candidates.Distinct())
+            {
+                var port = new SerialPortManager(candidate);
+                try
+                {
+                    port.Open();
+                    if (IsExpectedDevice(port, deviceIdentifierName))
+                    {
+                        return port;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    HelperMethods.WriteIntoMemoryLog($"{candidate} : {ex.Message}");
+                }
+
+                port.Dispose();
+            }
+
+            return null;
+        }
+
+        private static bool IsExpectedDevice(SerialPortManager port, string deviceIdentifierName)
+        {
+            GeneralDeclaration.CurrentBPSignal = Enums.Enums.SignalType.Shake;
+            byte[] shake = Exchange(port, GeneralDeclaration.ShakeSignal.Signal, GeneralDeclaration.ShakeResponseTimeoutInMilliSeconds);
+            if (shake == null || shake[0] != ShakeSignal.Response)
+            {
+                return false;
+            }
+
+            var answers = new List<byte[]>();
+            foreach (byte[] signal in GeneralDeclaration.IdConfirmSignal.Signals)
+            {
+                GeneralDeclaration.CurrentBPSignal++;
+                byte[] answer = Exchange(port, signal, GeneralDeclaration.ResponseTimeoutInMilliSeconds);
+                if (answer == null)
+                {
+                    return false;
+                }
+
+                answers.Add(answer);
+            }
+
+            string deviceName = IDConfirmSignal.GetDeviceName(answers.ToArray());
+            HelperMethods.WriteIntoMemoryLog($"{port.PortName} : IDConfirm : DeviceName Recived: {deviceName}");
+            return deviceName.Equals(deviceIdentifierName, StringComparison.InvariantCultureIgnoreCase);
+        }
+
+        /// <summary>
+        /// Sends a command and reads its 8-byte answer, up to three times; null when none came.
+        /// </summary>
+        private static byte[] Exchange(SerialPortManager port, byte[] signal, int timeoutInMilliSeconds)
+        {
+            for (int attempt = 1; attempt <= Attempts; attempt++)
+            {
+                HelperMethods.WriteIntoMemoryLog($"Sending {GeneralDeclaration.CurrentBPSignal} : Attempt : {attempt}");
+                port.Send(signal);
+                byte[] answer = port.Read(BPSignal.Length, timeoutInMilliSeconds);
+                if (answer != null)
+                {
+                    HelperMethods.WriteIntoMemoryLog($"Rowresponse : {HelperMethods.GetStringFromByte(answer)}");
+                    return answer;
+                }
+            }
+
+            return null;
+        }
+
+        private static void EndCommunication(SerialPortManager port)
+        {
+            var end = new EndCommunicationSignal();
+            port.Send(end.Signal1);
+            Thread.Sleep(SleepInterval);
+            port.Send(end.Signal2);
+        }
+    }
+}
