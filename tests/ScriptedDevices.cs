@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using Xunit;
 
 namespace Evmeria.Tests
 {
@@ -26,6 +28,27 @@ namespace Evmeria.Tests
         public static string Hex(IEnumerable<byte> bytes)
         {
             return string.Join(" ", bytes.Select(b => b.ToString("X2")));
+        }
+
+        /// <summary>
+        /// Starts the virtual serial cable (stubs/SerialCable/cable.py) on this script, linked as the given port.
+        /// </summary>
+        public Process StartCable(IEnumerable<string> lines, string port)
+        {
+            string script = Path.Combine(Folder, Path.GetFileName(port) + ".cable");
+            File.WriteAllLines(script, lines);
+            string cable = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/SerialCable/cable.py");
+            var process = Process.Start(new ProcessStartInfo("python3", $"\"{cable}\" \"{script}\" {port}") { UseShellExecute = false, RedirectStandardOutput = true });
+            Assert.Equal("ready", process.StandardOutput.ReadLine());
+            return process;
+        }
+
+        /// <summary>
+        /// The serial exchange of the same monitors: the HID commands without the report ID.
+        /// </summary>
+        public static List<string> SerialAndonMonitor(params byte[][] records)
+        {
+            return AndonMonitor(records).Select(line => line.StartsWith("> 00 ") ? "> " + line.Substring(5) : line).ToList();
         }
 
         /// <summary>
