@@ -112,5 +112,34 @@ namespace Evmeria.Tests
             lines.Add(command5A);
             return lines;
         }
+
+        /// <summary>
+        /// The HID exchange of GL40 (and, with the 0A/0C 61 request before each later packet, GL44):
+        /// input report 0A, output 0C 45, input report 0B answered with the header (count in bytes
+        /// 9-10, record bytes from 13), then packets with record bytes from 8; 40-byte reports.
+        /// </summary>
+        public static List<string> GlucoseMeter(bool requestEachPacket, params byte[][] records)
+        {
+            var lines = new List<string> { "> 0A", "< 0A", "> 0C 45 00 00 00 00 00 00" };
+            byte[] data = records.SelectMany(record => record).ToArray();
+            for (int start = 0, offset = 13; start < data.Length || offset == 13; start += 40 - offset, offset = 8)
+            {
+                if (offset == 8 && requestEachPacket)
+                {
+                    lines.AddRange(new[] { "> 0A", "< 0A", "> 0C 61 00 00 00 00 00 00" });
+                }
+
+                byte[] packet = new byte[40];
+                packet[0] = 0x0B;
+                packet[1] = 0x01;
+                packet[9] = offset == 13 ? (byte)records.Length : (byte)0;
+                byte[] part = data.Skip(start).Take(40 - offset).ToArray();
+                Array.Copy(part, 0, packet, offset, part.Length);
+                lines.Add("> 0B");
+                lines.Add("< " + Hex(packet));
+            }
+
+            return lines;
+        }
     }
 }

@@ -116,9 +116,8 @@ namespace Evmeria.DeviceCommunicator.SCSISupportLib {
 
                     }
                 }
-                // Trailing zero bytes and a 255 end byte are decoded too, so the string can carry
-                // those characters.
-                return System.Text.Encoding.UTF8.GetString(serialNo);
+                // The serial number ends at its 255 end byte or at the first unused zero byte.
+                return System.Text.Encoding.UTF8.GetString(serialNo.TakeWhile(b => b != 0 && b != 255).ToArray());
             }
             catch (Exception)
             {

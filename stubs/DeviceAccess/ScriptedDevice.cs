@@ -3,6 +3,8 @@
 // ids in hex (or a name such as GL50.txt). A file is lines "> hex bytes" (what the program must
 // write next) and "< hex bytes" (what the device sends back after that write, one report or block a
 // line); "#" starts a comment. A write that does not match the next "> " line gets no answer.
+// A device keeps its place in the script from one caller to the next, as long as its file stays
+// the same; once the script is through, the next write starts it over, as a new session would.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -13,13 +15,16 @@ namespace Evmeria.DeviceCommunicator.Scripted
 {
     public class ScriptedDevice
     {
+        private static readonly Dictionary<string, ScriptedDevice> Plugged = new Dictionary<string, ScriptedDevice>();
+        private readonly string text;
         private readonly List<KeyValuePair<char, byte[]>> lines = new List<KeyValuePair<char, byte[]>>();
         private readonly Queue<byte[]> answers = new Queue<byte[]>();
         private int next;
 
-        private ScriptedDevice(string path)
+        private ScriptedDevice(string text)
         {
-            foreach (string raw in File.ReadAllLines(path))
+            this.text = text;
+            foreach (string raw in text.Split('\n'))
             {
                 string line = raw.Split('#')[0].Trim();
                 if (line.Length > 0 && (line[0] == '>' || line[0] == '<'))
@@ -38,7 +43,19 @@ namespace Evmeria.DeviceCommunicator.Scripted
         {
             string folder = Environment.GetEnvironmentVariable("EVMERIA_DEVICES");
             string path = folder == null ? null : Path.Combine(folder, name + ".txt");
-            return path != null && File.Exists(path) ? new ScriptedDevice(path) : null;
+            if (path == null || !File.Exists(path))
+            {
+                return null;
+            }
+
+            string text = File.ReadAllText(path);
+            ScriptedDevice device;
+            if (!Plugged.TryGetValue(path, out device) || device.text != text)
+            {
+                Plugged[path] = device = new ScriptedDevice(text);
+            }
+
+            return device;
         }
 
         public static ScriptedDevice Find(int vendorId, int productId)
@@ -51,7 +68,12 @@ namespace Evmeria.DeviceCommunicator.Scripted
         /// </summary>
         public bool Write(byte[] data, int length)
         {
-            if (next >= lines.Count || lines[next].Key != '>' || !lines[next].Value.SequenceEqual(data.Take(length)))
+            if (next >= lines.Count)
+            {
+                next = 0;
+            }
+
+            if (lines.Count == 0 || lines[next].Key != '>' || !lines[next].Value.SequenceEqual(data.Take(length)))
             {
                 return false;
             }

@@ -488,7 +488,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodGlucose
                         var hours = ConversionMethods.ConvertToInt32(this.allData[i + 5]);
                         var minutes = ConversionMethods.ConvertToInt32(this.allData[i + 6]);
                         measure.Time = new DateTime(actualYear, month, date, hours, minutes, 0);
-                        measure.MeasurementType = this.GetMeasurementType(ConversionMethods.ConvertToInt32(this.allData[i + 7]));
+                        measure.MeasurementType = this.GetMeasurementType(Convert.ToInt32(this.allData[i + 7], 16));
                         bloodGlucoseMeasures.Add(measure);
                     }
 
