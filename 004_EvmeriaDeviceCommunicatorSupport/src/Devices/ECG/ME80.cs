@@ -285,6 +285,13 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.ECG
                     }
                 }
 
+                if (devicePointer == IntPtr.Zero)
+                {
+                    HelperMethods.WriteIntoMemoryLog("Device not found");
+                    connectionStatus = ConnectionStatus.Failure;
+                    connectionErrorCode = ConnectionErrorCode.NoDeviceDetected;
+                }
+
                 // The UART is configured and the read-prepare packet is sent only after a
                 // successful open.
                 if (connectionStatus == ConnectionStatus.Success)

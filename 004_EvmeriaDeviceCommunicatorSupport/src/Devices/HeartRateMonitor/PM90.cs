@@ -98,8 +98,9 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.HeartRateMonitor
                     SendData(device);
                 }
 
-                // The device is closed regardless of connection status, unlike in ReadData.
-                device.CloseDevice();
+                // The device is closed regardless of connection status, unlike in ReadData; with no
+                // device there is nothing to close.
+                device?.CloseDevice();
 
                 var heartRateMonitorData = new HeartRateMonitorObservation()
                 {
