@@ -149,5 +149,18 @@ namespace Evmeria.Tests
             Assert.Equal(General.ConnectionStatus.Success, observation.ConnectionStatus);
             AssertReading(observation.AllObservations[1].Single(), 120, 80, 70, new DateTime(2023, 5, 12, 14, 7, 0), true);
         }
+
+        [Fact]
+        public void BM70_ReadsThroughTheBM75Exchange()
+        {
+            Evmeria.DeviceCommunicator.BM70UsbLibrary.GeneralDeclaration.usb = new Evmeria.DeviceCommunicator.BM70UsbLibrary.UsbHidPort();
+            devices.Plug("0B0C_2329", ScriptedDevices.BM75Monitor(1, 1,
+                new byte[] { 0x53, 0x2F, 9, 5, 0x00, 128, 82, 72 },
+                new byte[] { 0x67, 0x24, 7, 0, 0x80, 141, 90, 64 }));
+            BloodPressureObservation observation = new BM70().ReadData();
+            Assert.Equal(General.ConnectionStatus.Success, observation.ConnectionStatus);
+            AssertReading(observation.AllObservations[1].Single(), 128, 82, 72, new DateTime(2021, 3, 15, 9, 5, 0), true);
+            AssertReading(observation.AllObservations[2].Single(), 141, 90, 64, new DateTime(2022, 7, 4, 7, 0, 0), false);
+        }
     }
 }

@@ -87,5 +87,37 @@ namespace Evmeria.Tests
             Assert.Equal(new[] { 1, 23, 24, 3, 2, 22, 59, 45, 255, 0 }, scsi.GL50EvoDataTransfer().Take(10));
             Assert.Equal("GL501234", scsi.ReadSerialNo());
         }
+
+        [Fact]
+        public void GL48_ReadsThroughTheGL44Exchange()
+        {
+            devices.Plug("04D9_F095", ScriptedDevices.GlucoseMeter(true, Records));
+            AssertReadings(new GL48().ReadData(), 19);
+        }
+
+        [Fact]
+        public void GL50AndGL50Evo_DecodeTheScsiMemoryIntoReadings()
+        {
+            Assert.Equal(General.ConnectionErrorCode.NoDeviceDetected, new GL50().ReadData().ConnectionErrorCode);
+            devices.Plug("GL50", new[]
+            {
+                "> 28", "< 01 23 24 03 02 22 59 40 00 98 24 02 29 19 05 80 FF",
+                "> 12", "< 47 4C 35 30 31 32 33 34 FF",
+                "> 28", "< 02 10 23 12 31 23 59 02 00 15 24 01 01 00 00 00 FF",
+                "> 12", "< 45 56 4F 39 38 37 FF"
+            });
+            var gl50 = new GL50().ReadData().AllObservations[0];
+            Assert.Equal(new[] { 123, 98 }, gl50.Select(reading => reading.SugarInmgdL));
+            Assert.Equal(new[] { new DateTime(2024, 3, 2, 22, 59, 0), new DateTime(2024, 2, 29, 19, 5, 0) }, gl50.Select(reading => reading.Time));
+            Assert.Equal(new[] { General.MeasurementType.Pre, General.MeasurementType.Post }, gl50.Select(reading => reading.MeasurementType).ToArray());
+            Assert.All(gl50, reading => Assert.Equal("GL501234", reading.SerialNumber));
+            Assert.Equal(6.83m, gl50[0].SugarInmmolL);
+
+            var evo = new GL50Evo().ReadData().AllObservations[0];
+            Assert.Equal(new[] { 210, 15 }, evo.Select(reading => reading.SugarInmgdL));
+            Assert.Equal(new[] { new DateTime(2023, 12, 31, 23, 59, 0), new DateTime(2024, 1, 1, 0, 0, 0) }, evo.Select(reading => reading.Time));
+            Assert.Equal(new[] { General.MeasurementType.Post, General.MeasurementType.None }, evo.Select(reading => reading.MeasurementType).ToArray());
+            Assert.Equal("EVO987", evo[1].SerialNumber);
+        }
     }
 }

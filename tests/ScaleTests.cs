@@ -135,5 +135,22 @@ namespace Evmeria.Tests
             Assert.Equal(General.ConnectionStatus.Failure, observation.ConnectionStatus);
             Assert.Equal(General.ConnectionErrorCode.DeviceNeedsToBeDetectedAgain, observation.ConnectionErrorCode);
         }
+
+        [Fact]
+        public void BF480_ReadsThroughTheBF105Exchange()
+        {
+            PutProfile(0, "MKL", 1975, 2, 28, 181, 0x01, 2);
+            PutObservation(0, 0, new[] { 8120, 190, 580, 450, 38, 180, 200, 420, 430, 1850 }, new DateTime(2024, 5, 1, 6, 0, 0));
+            PutObservation(0, 1, new[] { 8094, 188, 582, 452, 38, 179, 199, 421, 431, 1848 }, new DateTime(2024, 5, 2, 6, 5, 0));
+            new byte[] { 24, 5, 2, 6, 10, 0, 0, 1 }.Select((b, i) => memory[1020, i] = b).ToList();
+            "BF480".Select((c, i) => memory[1022, i] = (byte)c).ToList();
+            devices.Plug("04D9_8010", Script());
+            DiagnosticScaleObservation observation = new BF480().ReadData();
+            Assert.Equal(General.ConnectionStatus.Success, observation.ConnectionStatus);
+            Assert.Equal("BF480", observation.DeviceName);
+            Assert.Equal(new[] { 81.2m, 80.9m }, observation.AllObservations[1].Select(reading => reading.WeightInKG));
+            Assert.Equal(new[] { 19.0m, 18.8m }, observation.AllObservations[1].Select(reading => reading.BodyFat));
+            Assert.Equal(2590, observation.AllObservations[1][0].AMR);
+        }
     }
 }

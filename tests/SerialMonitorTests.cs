@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using Evmeria.DeviceCommunicator.SupportLib.Devices.BloodGlucose;
 using Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure;
 using Evmeria.DeviceCommunicator.SupportLib.Entity;
 using Xunit;
@@ -103,6 +104,36 @@ namespace Evmeria.Tests
             observation = new BC58().ReadData("");
             Assert.Equal(General.ConnectionStatus.Failure, observation.ConnectionStatus);
             Assert.Equal(General.ConnectionErrorCode.FormateDataError, observation.ConnectionErrorCode);
+        }
+
+        [Fact]
+        public void BC80AndBM65_ReadThroughTheSerialExchange()
+        {
+            Cable(ScriptedDevices.SerialAndonMonitor(Records).Concat(ScriptedDevices.SerialAndonMonitor(Records)), "/dev/ttyUSB5");
+            BloodPressureObservation bc80 = new BC80().ReadData("");
+            Assert.Equal(new[] { 1, 2 }, bc80.AllObservations.Keys.OrderBy(key => key));
+            Assert.Equal(new[] { 120, 110 }, bc80.AllObservations[1].Select(reading => reading.Systolic));
+            Assert.Equal("/dev/ttyUSB5", bc80.dataTransferPort);
+
+            BloodPressureObservation bm65 = new BM65().ReadData("");
+            Assert.Equal(General.ConnectionStatus.Success, bm65.ConnectionStatus);
+            Assert.Equal(new[] { 120, 110, 135 }, bm65.AllObservations[0].Select(reading => reading.Systolic));
+            Assert.Single(bm65.AllObservations);
+        }
+
+        [Fact]
+        public void GL32_ReadsItsRecordsOverTheSerialCable()
+        {
+            var lines = new List<string> { "> AA F4 F4 F4 F4 F4 F4 F4", "< 55 F4 F4 F4 F4 F4 F4 F4", "> A2 F4 F4 F4 F4 F4 F4 F4", "< 02 F4 F4 F4 F4 F4 F4 F4",
+                "> A3 01 F4 F4 F4 F4 F4 F4", "< 01 23 23 11 05 08 30 40", "> A3 02 F4 F4 F4 F4 F4 F4", "< 00 98 24 02 29 19 05 80" };
+            Cable(lines, "/dev/ttyUSB6");
+            BloodGlucoseObservation observation = new GL32().ReadData();
+            Assert.Equal(General.ConnectionStatus.Success, observation.ConnectionStatus);
+            var readings = observation.AllObservations[0];
+            Assert.Equal(new[] { 123, 98 }, readings.Select(reading => reading.SugarInmgdL));
+            Assert.Equal(new[] { 6.83m, 5.44m }, readings.Select(reading => reading.SugarInmmolL));
+            Assert.Equal(new[] { new DateTime(2023, 11, 5, 8, 30, 0), new DateTime(2024, 2, 29, 19, 5, 0) }, readings.Select(reading => reading.Time));
+            Assert.Equal(new[] { General.MeasurementType.Pre, General.MeasurementType.Post }, readings.Select(reading => reading.MeasurementType).ToArray());
         }
     }
 }

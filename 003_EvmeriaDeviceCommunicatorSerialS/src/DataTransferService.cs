@@ -9,8 +9,8 @@ using Evmeria.DeviceCommunicator.SerialSupportLib.Utility;
 namespace Evmeria.DeviceCommunicator.SerialSupportLib
 {
     /// <summary>
-    /// Reads the blood pressure monitors that are on a serial cable: shake, ID confirm, record
-    /// count, each record, end of communication. Each step is tried three times.
+    /// Reads the monitors that are on a serial cable: shake, ID confirm (blood pressure only), record
+    /// count, each record, end of communication (blood pressure only). Each step is tried three times.
     /// </summary>
     public class DataTransferService
     {
@@ -47,13 +47,13 @@ namespace Evmeria.DeviceCommunicator.SerialSupportLib
 
                 details.dataTransferPort = GeneralDeclaration.finalPort = GeneralDeclaration.SpManager.PortName;
                 GeneralDeclaration.CurrentBPSignal = Enums.Enums.SignalType.MemCount;
-                byte[] count = Exchange(GeneralDeclaration.SpManager, GeneralDeclaration.RecordCountSignal.Signal, GeneralDeclaration.ResponseTimeoutInMilliSeconds);
+                byte[] count = Exchange(GeneralDeclaration.SpManager, GeneralDeclaration.RecordCountSignal.Signal, GeneralDeclaration.ResponseTimeoutInMilliSeconds, GeneralDeclaration.CurrentBPSignal);
                 GeneralDeclaration.totalRecords = count == null ? 0 : count[0];
                 GeneralDeclaration.CurrentBPSignal = Enums.Enums.SignalType.MemContent;
                 for (int recordNumber = 1; count != null && recordNumber <= GeneralDeclaration.totalRecords; recordNumber++)
                 {
                     var content = new recordContentSignal { RecordNumber = recordNumber };
-                    content.Record = Exchange(GeneralDeclaration.SpManager, content.Signal, GeneralDeclaration.ResponseTimeoutInMilliSeconds);
+                    content.Record = Exchange(GeneralDeclaration.SpManager, content.Signal, GeneralDeclaration.ResponseTimeoutInMilliSeconds, GeneralDeclaration.CurrentBPSignal);
                     if (content.Record == null)
                     {
                         count = null;
@@ -88,10 +88,82 @@ namespace Evmeria.DeviceCommunicator.SerialSupportLib
         }
 
         /// <summary>
-        /// The open port whose monitor answers the shake and the expected name: the given port, else
-        /// the last port that answered, else each serial port in turn; null when none does.
+        /// Reads every record of the GL32 glucose meter, the device whose shake answers 55.
+        /// </summary>
+        public DataTransferDetails ReadGlucoseData()
+        {
+            var details = new DataTransferDetails { connStatus = Enums.Enums.ConnectionStatus.Failure, allGlucoseRecords = new List<GlucoseRecordStreamFormat>() };
+            GeneralDeclaration.currentDeviceClass = Enums.Enums.DeviceClass.BloodGlucose;
+            GeneralDeclaration.currentDevice = Enums.Enums.DeviceName.GL32;
+            GeneralDeclaration.Gl32data = new GL32ActualData();
+            HelperMethods.WriteIntoMemoryLog("Data transfer started for GL32 serial");
+            using (GeneralDeclaration.SpManager = FindDevice(string.Empty, port =>
+            {
+                GeneralDeclaration.CurrentGlucoseSignal = Enums.Enums.GL32SignalType.Shake;
+                byte[] shake = Exchange(port, GeneralDeclaration.Gl32Signal.Shake, GeneralDeclaration.ShakeResponseTimeoutInMilliSeconds, GeneralDeclaration.CurrentGlucoseSignal);
+                return shake != null && shake[0] == ShakeSignal.Response;
+            }))
+            {
+                if (GeneralDeclaration.SpManager == null)
+                {
+                    HelperMethods.WriteIntoMemoryLog("Device not found");
+                    details.connErrorCode = Enums.Enums.ConnectionErrorCode.NoDeviceDetected;
+                    return details;
+                }
+
+                details.dataTransferPort = GeneralDeclaration.finalPort = GeneralDeclaration.SpManager.PortName;
+                GeneralDeclaration.CurrentGlucoseSignal = Enums.Enums.GL32SignalType.MemCount;
+                byte[] count = Exchange(GeneralDeclaration.SpManager, GeneralDeclaration.Gl32Signal.RecordCount, GeneralDeclaration.ResponseTimeoutInMilliSeconds, GeneralDeclaration.CurrentGlucoseSignal);
+                GeneralDeclaration.Gl32data.TotalRecords = count == null ? 0 : count[0];
+                GeneralDeclaration.CurrentGlucoseSignal = Enums.Enums.GL32SignalType.MemContent;
+                for (int recordNumber = 1; count != null && recordNumber <= GeneralDeclaration.Gl32data.TotalRecords; recordNumber++)
+                {
+                    byte[] record = Exchange(GeneralDeclaration.SpManager, GeneralDeclaration.Gl32Signal.RecordContent(recordNumber), GeneralDeclaration.ResponseTimeoutInMilliSeconds, GeneralDeclaration.CurrentGlucoseSignal);
+                    if (record == null)
+                    {
+                        count = null;
+                    }
+                    else
+                    {
+                        GeneralDeclaration.Gl32data.Records.Add(record);
+                    }
+                }
+
+                if (count == null)
+                {
+                    HelperMethods.WriteIntoMemoryLog($"{GeneralDeclaration.CurrentGlucoseSignal} : Timeout");
+                    details.connErrorCode = Enums.Enums.ConnectionErrorCode.DataTransferFailure;
+                    return details;
+                }
+            }
+
+            try
+            {
+                details.allGlucoseRecords = GeneralDeclaration.Gl32data.Records.Select(record => new GlucoseRecordStreamFormat(record)).ToList();
+                details.connStatus = Enums.Enums.ConnectionStatus.Success;
+            }
+            catch (Exception ex)
+            {
+                HelperMethods.ErrorLog(ex);
+                details.connErrorCode = Enums.Enums.ConnectionErrorCode.FormateDataError;
+            }
+
+            return details;
+        }
+
+        /// <summary>
+        /// The open port whose monitor answers the shake and the expected name.
         /// </summary>
         private static SerialPortManager FindBPDevice(string deviceIdentifierName, string portName)
+        {
+            return FindDevice(portName, port => IsExpectedDevice(port, deviceIdentifierName));
+        }
+
+        /// <summary>
+        /// The open port whose device is the expected one: the given port, else the last port that
+        /// answered, else each serial port in turn; null when none is.
+        /// </summary>
+        private static SerialPortManager FindDevice(string portName, Func<SerialPortManager, bool> isExpectedDevice)
         {
             IEnumerable<string> candidates = !string.IsNullOrEmpty(portName) ? new[] { portName }
                 : new[] { GeneralDeclaration.finalPort }.Where(port => port != string.Empty).Concat(SerialPort.GetPortNames());
@@ -101,7 +173,7 @@ namespace Evmeria.DeviceCommunicator.SerialSupportLib
                 try
                 {
                     port.Open();
-                    if (IsExpectedDevice(port, deviceIdentifierName))
+                    if (isExpectedDevice(port))
                     {
                         return port;
                     }
@@ -120,7 +192,7 @@ namespace Evmeria.DeviceCommunicator.SerialSupportLib
         private static bool IsExpectedDevice(SerialPortManager port, string deviceIdentifierName)
         {
             GeneralDeclaration.CurrentBPSignal = Enums.Enums.SignalType.Shake;
-            byte[] shake = Exchange(port, GeneralDeclaration.ShakeSignal.Signal, GeneralDeclaration.ShakeResponseTimeoutInMilliSeconds);
+            byte[] shake = Exchange(port, GeneralDeclaration.ShakeSignal.Signal, GeneralDeclaration.ShakeResponseTimeoutInMilliSeconds, GeneralDeclaration.CurrentBPSignal);
             if (shake == null || shake[0] != ShakeSignal.Response)
             {
                 return false;
@@ -130,7 +202,7 @@ namespace Evmeria.DeviceCommunicator.SerialSupportLib
             foreach (byte[] signal in GeneralDeclaration.IdConfirmSignal.Signals)
             {
                 GeneralDeclaration.CurrentBPSignal++;
-                byte[] answer = Exchange(port, signal, GeneralDeclaration.ResponseTimeoutInMilliSeconds);
+                byte[] answer = Exchange(port, signal, GeneralDeclaration.ResponseTimeoutInMilliSeconds, GeneralDeclaration.CurrentBPSignal);
                 if (answer == null)
                 {
                     return false;
@@ -147,13 +219,13 @@ namespace Evmeria.DeviceCommunicator.SerialSupportLib
         /// <summary>
         /// Sends a command and reads its 8-byte answer, up to three times; null when none came.
         /// </summary>
-        private static byte[] Exchange(SerialPortManager port, byte[] signal, int timeoutInMilliSeconds)
+        private static byte[] Exchange(SerialPortManager port, byte[] signal, int timeoutInMilliSeconds, object step)
         {
             for (int attempt = 1; attempt <= Attempts; attempt++)
             {
-                HelperMethods.WriteIntoMemoryLog($"Sending {GeneralDeclaration.CurrentBPSignal} : Attempt : {attempt}");
+                HelperMethods.WriteIntoMemoryLog($"Sending {step} : Attempt : {attempt}");
                 port.Send(signal);
-                byte[] answer = port.Read(BPSignal.Length, timeoutInMilliSeconds);
+                byte[] answer = port.Read(SerialSignal.Length, timeoutInMilliSeconds);
                 if (answer != null)
                 {
                     HelperMethods.WriteIntoMemoryLog($"Rowresponse : {HelperMethods.GetStringFromByte(answer)}");

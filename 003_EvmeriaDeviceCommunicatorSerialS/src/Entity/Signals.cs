@@ -3,10 +3,10 @@ using System.Linq;
 namespace Evmeria.DeviceCommunicator.SerialSupportLib.Entity
 {
     /// <summary>
-    /// A command of the blood pressure monitors: its code then seven F4 fillers, 8 bytes on the
-    /// line; each answer is 8 bytes too.
+    /// A command of the serial monitors: its code then seven F4 fillers, 8 bytes on the line; each
+    /// answer is 8 bytes too.
     /// </summary>
-    public abstract class BPSignal
+    public abstract class SerialSignal
     {
         public const int Length = 8;
 
@@ -19,7 +19,7 @@ namespace Evmeria.DeviceCommunicator.SerialSupportLib.Entity
     /// <summary>
     /// Shake: AA, answered with 55.
     /// </summary>
-    public class ShakeSignal : BPSignal
+    public class ShakeSignal : SerialSignal
     {
         public const byte Response = 0x55;
         public byte[] Signal = Command(0xAA);
@@ -28,7 +28,7 @@ namespace Evmeria.DeviceCommunicator.SerialSupportLib.Entity
     /// <summary>
     /// ID confirm: A4 to A7, each answered with 8 characters of the device's name (F4 fills the rest).
     /// </summary>
-    public class IDConfirmSignal : BPSignal
+    public class IDConfirmSignal : SerialSignal
     {
         public byte[][] Signals = { Command(0xA4), Command(0xA5), Command(0xA6), Command(0xA7) };
 
@@ -41,7 +41,7 @@ namespace Evmeria.DeviceCommunicator.SerialSupportLib.Entity
     /// <summary>
     /// Record count: A2, answered with the count in byte 0.
     /// </summary>
-    public class recordCountSignal : BPSignal
+    public class recordCountSignal : SerialSignal
     {
         public byte[] Signal = Command(0xA2);
     }
@@ -49,7 +49,7 @@ namespace Evmeria.DeviceCommunicator.SerialSupportLib.Entity
     /// <summary>
     /// Record content: A3 and the record number (1 to the count), answered with the 8-byte record.
     /// </summary>
-    public class recordContentSignal : BPSignal
+    public class recordContentSignal : SerialSignal
     {
         public int RecordNumber;
         public byte[] Record;
@@ -63,7 +63,7 @@ namespace Evmeria.DeviceCommunicator.SerialSupportLib.Entity
     /// <summary>
     /// End of communication: F7, then F6; neither is answered.
     /// </summary>
-    public class EndCommunicationSignal : BPSignal
+    public class EndCommunicationSignal : SerialSignal
     {
         public byte[] Signal1 = Command(0xF7);
         public byte[] Signal2 = Command(0xF6);

@@ -1,0 +1,10 @@
+namespace Evmeria.DeviceCommunicator.SupportLib.Devices.DiagnosticScale
+{
+    /// <summary>
+    /// Purpose : To read the BF100 scale, which has the USB id of BF105 (04D9:8010) and reads through
+    /// BF105's exchange; the name in its memory is "BF100".
+    /// </summary>
+    public class BF100 : BF105
+    {
+    }
+}
