@@ -1,6 +1,4 @@
 using Evmeria.HMPro.Client.Modules.Common;
-using Evmeria.HMPro.Core.Model.Device;
-using Evmeria.HMPro.Core.Model.User;
 using Evmeria.HMPro.Core.Utility;
 using Telerik;
 using Telerik.Windows.Controls;

@@ -104,7 +104,7 @@ namespace Evmeria.HMPro.Client
 
             // The fix tool is offered only to SH_ORDSK users whose registry check was flagged. For
             // SH_ORDSK, the driver executable further down never runs.
-            if (SHordsk && GeneralDeclaration.UserDevicesForCurrentUser == Enumeration.DeviceClassName.SH_ORDSK.ToString())
+            if (SHordsk && GeneralDeclaration.UserDevicesForCurrentUser == Enumeration.DeviceClassName.DiagnosticScaleMonitor.ToString())
             {
                 HelperMethods.ErrorLogforstring(GeneralDeclaration.applicationErrorLogFileName, "\nEnhanced Power Management Enabled: " + ((SHordsk) ? "True" : "False"));
                 
@@ -170,8 +170,8 @@ namespace Evmeria.HMPro.Client
 
             // Only these two device classes run the driver executable. Every other class gets no
             // install step.
-            if (GeneralDeclaration.UserDevicesForCurrentUser == Enumeration.DeviceClassName.万利达公司.ToString() ||
-                GeneralDeclaration.UserDevicesForCurrentUser == Enumeration.DeviceClassName.HJ_TEK.ToString())
+            if (GeneralDeclaration.UserDevicesForCurrentUser == Enumeration.DeviceClassName.BloodPressureMonitor.ToString() ||
+                GeneralDeclaration.UserDevicesForCurrentUser == Enumeration.DeviceClassName.BloodGlucoseMonitor.ToString())
             {
                 #region EXECUTE DRIVER EXE
 

@@ -362,7 +362,7 @@ namespace Evmeria.HMPro.Client.HelperClass
             bool isHIDDevice = false;
             List<string> missingDevices = new List<string>();
             List<Enumeration.Devices> mobileDevices = new List<Enumeration.Devices>();
-            if (selectedDeviceClass == Enumeration.DeviceClassName.BGdevices)
+            if (selectedDeviceClass == Enumeration.DeviceClassName.BloodGlucoseMonitor)
             {
                 var deviceList = GeneralDeclaration.UserDevicesForCurrentUser;
                 if (deviceList != null)
@@ -374,12 +374,12 @@ namespace Evmeria.HMPro.Client.HelperClass
                 else
                     return;
             }
-            else if (selectedDeviceClass == Enumeration.DeviceClassName.BPdevices)
+            else if (selectedDeviceClass == Enumeration.DeviceClassName.BloodPressureMonitor)
             {
                 driverName = GeneralDeclaration.BMDriverName;
                 driverPath = GeneralDeclaration.CommonApplicationDataPath + @"drivers\" + GeneralDeclaration.bpdriverFileName;
             }
-            else if (selectedDeviceClass == Enumeration.DeviceClassName.Weingdevices)
+            else if (selectedDeviceClass == Enumeration.DeviceClassName.DiagnosticScaleMonitor)
             {
                 // A fixed "." separator, together with the comma replacement below, makes a
                 // version such as "6,3" parse as 6.3 under any regional setting.
@@ -401,10 +401,10 @@ namespace Evmeria.HMPro.Client.HelperClass
 
             // BP and BG prompt when the driver check fails. Scale devices are handled in the block
             // below, where the prompt depends on the HID registry result instead.
-            if (selectedDeviceClass == Enumeration.DeviceClassName.BPdevices || selectedDeviceClass == Enumeration.DeviceClassName.BGdevices)
+            if (selectedDeviceClass == Enumeration.DeviceClassName.BloodPressureMonitor || selectedDeviceClass == Enumeration.DeviceClassName.BloodGlucoseMonitor)
             {
                 // This overwrites the device list checked for BG above with the plain class name.
-                GeneralDeclaration.UserDevicesForCurrentUser = selectedDeviceClass == Enumeration.DeviceClassName.BPdevices ? Enumeration.DeviceClassName.BPdevices.ToString() : Enumeration.DeviceClassName.BGdevices.ToString();
+                GeneralDeclaration.UserDevicesForCurrentUser = selectedDeviceClass == Enumeration.DeviceClassName.BloodPressureMonitor ? Enumeration.DeviceClassName.BloodPressureMonitor.ToString() : Enumeration.DeviceClassName.BloodGlucoseMonitor.ToString();
                 var isAllDriversInstalled = HelperMethods.CheckIfDeviceDriversInstalled(driverName);
                 if (!isAllDriversInstalled)
                 {
@@ -424,9 +424,9 @@ namespace Evmeria.HMPro.Client.HelperClass
                 }
             }
 
-            if (selectedDeviceClass == Enumeration.DeviceClassName.Weingdevices)
+            if (selectedDeviceClass == Enumeration.DeviceClassName.DiagnosticScaleMonitor)
             {
-                GeneralDeclaration.UserDevicesForCurrentUser = Enumeration.DeviceClassName.Weingdevices.ToString();
+                GeneralDeclaration.UserDevicesForCurrentUser = Enumeration.DeviceClassName.DiagnosticScaleMonitor.ToString();
                 if (isHIDDevice)
                 {
                     DriverInformation driverinfo = new DriverInformation();
@@ -455,24 +455,24 @@ namespace Evmeria.HMPro.Client.HelperClass
             string driverPath = string.Empty;
             List<string> missingDevices = new List<string>();
             List<Enumeration.Devices> mobileDevices = new List<Enumeration.Devices>();
-            if (selectedDeviceClass == Enumeration.DeviceClassName.BGdevices)
+            if (selectedDeviceClass == Enumeration.DeviceClassName.BloodGlucoseMonitor)
             {
-                GeneralDeclaration.UserDevicesForCurrentUser = Enumeration.DeviceClassName.BGdevices.ToString();
+                GeneralDeclaration.UserDevicesForCurrentUser = Enumeration.DeviceClassName.BloodGlucoseMonitor.ToString();
                 missingDevices.Add(((Enumeration.Devices)52).ToString());
                 driverName = GeneralDeclaration.GLDriverName;
                 driverPath = GeneralDeclaration.CommonApplicationDataPath + @"drivers\" + GeneralDeclaration.gldriverFileName;
             }
-            else if (selectedDeviceClass == Enumeration.DeviceClassName.BPdevices)
+            else if (selectedDeviceClass == Enumeration.DeviceClassName.BloodPressureMonitor)
             {
-                GeneralDeclaration.UserDevicesForCurrentUser = Enumeration.DeviceClassName.BPdevices.ToString();
+                GeneralDeclaration.UserDevicesForCurrentUser = Enumeration.DeviceClassName.BloodPressureMonitor.ToString();
                 Enumeration.Devices enumClassName = (Enumeration.Devices)Enum.ToObject(typeof(Enumeration.Devices), deviceID);
                 missingDevices.Add(enumClassName.ToString());
                 driverName = GeneralDeclaration.BMDriverName;
                 driverPath = GeneralDeclaration.CommonApplicationDataPath + @"drivers\" + GeneralDeclaration.bpdriverFileName;
             }
-            if (selectedDeviceClass == Enumeration.DeviceClassName.Weingdevices)
+            if (selectedDeviceClass == Enumeration.DeviceClassName.DiagnosticScaleMonitor)
             {
-                GeneralDeclaration.UserDevicesForCurrentUser = Enumeration.DeviceClassName.Weingdevices.ToString();
+                GeneralDeclaration.UserDevicesForCurrentUser = Enumeration.DeviceClassName.DiagnosticScaleMonitor.ToString();
                 Enumeration.Devices enumClassName = (Enumeration.Devices)Enum.ToObject(typeof(Enumeration.Devices), deviceID);
                 missingDevices.Add(enumClassName.ToString());
                 driverName = GeneralDeclaration.BMDriverName;
@@ -480,7 +480,7 @@ namespace Evmeria.HMPro.Client.HelperClass
             }
             // Only BP and BG selections reach the driver check here. For scale devices this method
             // only records the selection and the device name.
-            if (selectedDeviceClass == Enumeration.DeviceClassName.BPdevices || selectedDeviceClass == Enumeration.DeviceClassName.BGdevices)
+            if (selectedDeviceClass == Enumeration.DeviceClassName.BloodPressureMonitor || selectedDeviceClass == Enumeration.DeviceClassName.BloodGlucoseMonitor)
             {
                 var isAllDriversInstalled = HelperMethods.CheckIfDeviceDriversInstalled(driverName);
                 if (!isAllDriversInstalled)

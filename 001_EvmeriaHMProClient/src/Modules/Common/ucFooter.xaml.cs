@@ -5,7 +5,6 @@ using System.Windows.Navigation;
 using System.Diagnostics;
 using System.IO;
 using Evmeria.HMPro.Core.Utility;
-using Evmeria.HMPro.Core.APIService;
 using Microsoft.Win32;
 using Ionic.Zip;
 

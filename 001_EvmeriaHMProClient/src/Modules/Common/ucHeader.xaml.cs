@@ -1,5 +1,4 @@
 using Evmeria.HMPro.Client.Modules.User;
-using Evmeria.HMPro.Core.APIService;
 using Evmeria.HMPro.Core.Entity.UserDetails;
 using Evmeria.HMPro.Core.Utility;
 using System;

@@ -8,7 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Controls.Primitives;
-using Evmeria.DeviceCommunicator.SupportLib.Entity.General;
+using static Evmeria.DeviceCommunicator.SupportLib.Entity.General;
 using Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure;
 using Evmeria.DeviceCommunicator.SupportLib.Devices.DiagnosticScale;
 using Evmeria.DeviceCommunicator.SupportLib.Devices.BloodGlucose;
@@ -256,14 +256,14 @@ namespace Evmeria.HMPro.Client.Modules.User
         {
             dataTransferDetails = new DataTransferDetails();
             dataTransferDetails.BPTransferedDataForAllUsers = new List<AllUsersBloodPresureTransferedData>();
-            dataTransferDetails.connStatus = response.ConnectionStatus;
-            dataTransferDetails.connErrorCode = response.ConnectionErrorCode;
+            dataTransferDetails.connStatus = (Enumeration.ConnectionStatus)response.ConnectionStatus;
+            dataTransferDetails.connErrorCode = (Enumeration.ConnectionErrorCode)response.ConnectionErrorCode;
             // The class must be set before any call to ConnectionErrorMessage, which picks its
             // wording from dataTransferDetails.deviceClassName.
             dataTransferDetails.deviceClassName = Enumeration.DeviceClassName.BloodPressureMonitor;
             string TogLbl = "0";
             DeviceCommunicator.SupportLib.HelperMethods.CommonMethods.WriteLog("Evmeria Healthmanager Pro");
-            if (response.ConnectionStatus == ConnectionStatus.OK)
+            if (response.ConnectionStatus == ConnectionStatus.Success)
             {
                 List<BloodPressure> observationBp = new List<BloodPressure>();
                 // The port reported by the library is stored in the shared
@@ -429,12 +429,12 @@ namespace Evmeria.HMPro.Client.Modules.User
             string TogLbl = "0";
             dataTransferDetails = new DataTransferDetails();
             dataTransferDetails.ScaleTransferedDataForAllUsers = new List<AllUsersScaleTransferedData>();
-            dataTransferDetails.connStatus = diagnosticScaleObservation.ConnectionStatus;
-            dataTransferDetails.connErrorCode = diagnosticScaleObservation.ConnectionErrorCode;
+            dataTransferDetails.connStatus = (Enumeration.ConnectionStatus)diagnosticScaleObservation.ConnectionStatus;
+            dataTransferDetails.connErrorCode = (Enumeration.ConnectionErrorCode)diagnosticScaleObservation.ConnectionErrorCode;
             dataTransferDetails.deviceClassName = Enumeration.DeviceClassName.DiagnosticScaleMonitor;
             dataTransferDetails.ScaleDeviceName = diagnosticScaleObservation.DeviceName;
             DeviceCommunicator.SupportLib.HelperMethods.CommonMethods.WriteLog("Evmeria Healthmanager Pro");
-            if (diagnosticScaleObservation.ConnectionStatus == ConnectionStatus.OK)
+            if (diagnosticScaleObservation.ConnectionStatus == ConnectionStatus.Success)
             {
                 List<DiagnosticScale> observationDs = new List<DiagnosticScale>();
                 if (deviceName == ((Enumeration.Devices)Enumeration.Devices.BF105).ToString())
@@ -535,11 +535,11 @@ namespace Evmeria.HMPro.Client.Modules.User
             //Prepare data transfer list
             string TogLbl = "0";
             dataTransferDetails = new DataTransferDetails();
-            dataTransferDetails.connStatus = bloodGlucoseReponse.ConnectionStatus;
-            dataTransferDetails.connErrorCode = bloodGlucoseReponse.ConnectionErrorCode;
+            dataTransferDetails.connStatus = (Enumeration.ConnectionStatus)bloodGlucoseReponse.ConnectionStatus;
+            dataTransferDetails.connErrorCode = (Enumeration.ConnectionErrorCode)bloodGlucoseReponse.ConnectionErrorCode;
             dataTransferDetails.deviceClassName = Enumeration.DeviceClassName.BloodGlucoseMonitor;
             DeviceCommunicator.SupportLib.HelperMethods.CommonMethods.WriteLog("Evmeria Healthmanager Pro");
-            if (bloodGlucoseReponse.ConnectionStatus == ConnectionStatus.OK)
+            if (bloodGlucoseReponse.ConnectionStatus == ConnectionStatus.Success)
             {
                 List<BloodGlucose> observationDs = new List<BloodGlucose>();
                 // With a single key, that list is used whatever the key is. Otherwise the key must
@@ -725,11 +725,11 @@ namespace Evmeria.HMPro.Client.Modules.User
                 bloodGlucoseMeasurement.basal = null;
                 // Each library measurement type maps to a meal timing. Any other type is uploaded
                 // with no meal marker.
-                if (bg.MeasurementType == MeasurementType.SC_AC)
+                if (bg.MeasurementType == MeasurementType.Pre)
                     bloodGlucoseMeasurement.mealMarker = Convert.ToInt32(Convert.ToInt16(Enumeration.GlucoseMealTiming.FASTING));
-                else if (bg.MeasurementType == MeasurementType.SC_PC)
+                else if (bg.MeasurementType == MeasurementType.Post)
                     bloodGlucoseMeasurement.mealMarker = Convert.ToInt32(Convert.ToInt16(Enumeration.GlucoseMealTiming.POST_PRANDIAL));
-                else if (bg.MeasurementType == MeasurementType.SC_UK)
+                else if (bg.MeasurementType == MeasurementType.None)
                     bloodGlucoseMeasurement.mealMarker = Convert.ToInt32(Convert.ToInt16(Enumeration.GlucoseMealTiming.RANDOM));
                 else
                     bloodGlucoseMeasurement.mealMarker = null;
@@ -965,7 +965,7 @@ namespace Evmeria.HMPro.Client.Modules.User
                 HelperMethods.ErrorLogforstring(GeneralDeclaration.applicationErrorLogFileName, "\nEnhanced Power Management Enabled: " + (_enhancedPowerMgmtEnabledinRegistry ? "True" : "False"));
 
                 //Get full path of driver updater program
-                string driversUpdateFilePath = GeneralDeclaration.CommonApplicationDataPath + @"drivers\HMProDriverFix.exe";
+                string driversUpdateFilePath = GeneralDeclaration.CommonApplicationDataPath + @"drivers\HealthManagerDriverFix.exe";
                 HelperMethods.ErrorLogforstring(GeneralDeclaration.applicationErrorLogFileName, "\nUpdate Utility Path: " + driversUpdateFilePath);
 
                 if (File.Exists(driversUpdateFilePath))

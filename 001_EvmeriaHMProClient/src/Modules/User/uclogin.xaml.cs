@@ -4,7 +4,6 @@ using Evmeria.HMPro.Core.Entity;
 using Evmeria.HMPro.Core.Entity.UserDetails;
 using Evmeria.HMPro.Core.Enums;
 using Evmeria.HMPro.Core.Utility;
-using Evmeria.HMPro.Core.WebService;
 using System.Net.Http;
 using System.Windows;
 using System.Windows.Controls;
