@@ -46,31 +46,16 @@ namespace Evmeria.DeviceCommunicator.SerialSupportLib
                 }
 
                 details.dataTransferPort = GeneralDeclaration.finalPort = GeneralDeclaration.SpManager.PortName;
-                GeneralDeclaration.CurrentBPSignal = Enums.Enums.SignalType.MemCount;
-                byte[] count = Exchange(GeneralDeclaration.SpManager, GeneralDeclaration.RecordCountSignal.Signal, GeneralDeclaration.ResponseTimeoutInMilliSeconds, GeneralDeclaration.CurrentBPSignal);
-                GeneralDeclaration.totalRecords = count == null ? 0 : count[0];
-                GeneralDeclaration.CurrentBPSignal = Enums.Enums.SignalType.MemContent;
-                for (int recordNumber = 1; count != null && recordNumber <= GeneralDeclaration.totalRecords; recordNumber++)
-                {
-                    var content = new recordContentSignal { RecordNumber = recordNumber };
-                    content.Record = Exchange(GeneralDeclaration.SpManager, content.Signal, GeneralDeclaration.ResponseTimeoutInMilliSeconds, GeneralDeclaration.CurrentBPSignal);
-                    if (content.Record == null)
-                    {
-                        count = null;
-                    }
-                    else
-                    {
-                        GeneralDeclaration.AllRecordContentSignal.Add(content);
-                    }
-                }
-
+                List<byte[]> records = ReadRecords(GeneralDeclaration.RecordCountSignal.Signal, recordNumber => new recordContentSignal { RecordNumber = recordNumber }.Signal, Enums.Enums.SignalType.MemCount, Enums.Enums.SignalType.MemContent);
                 EndCommunication(GeneralDeclaration.SpManager);
-                if (count == null)
+                if (records == null)
                 {
-                    HelperMethods.WriteIntoMemoryLog($"{GeneralDeclaration.CurrentBPSignal} : Timeout");
                     details.connErrorCode = Enums.Enums.ConnectionErrorCode.DataTransferFailure;
                     return details;
                 }
+
+                GeneralDeclaration.totalRecords = records.Count;
+                GeneralDeclaration.AllRecordContentSignal.AddRange(records.Select((record, index) => new recordContentSignal { RecordNumber = index + 1, Record = record }));
             }
 
             try
@@ -112,29 +97,15 @@ namespace Evmeria.DeviceCommunicator.SerialSupportLib
                 }
 
                 details.dataTransferPort = GeneralDeclaration.finalPort = GeneralDeclaration.SpManager.PortName;
-                GeneralDeclaration.CurrentGlucoseSignal = Enums.Enums.GL32SignalType.MemCount;
-                byte[] count = Exchange(GeneralDeclaration.SpManager, GeneralDeclaration.Gl32Signal.RecordCount, GeneralDeclaration.ResponseTimeoutInMilliSeconds, GeneralDeclaration.CurrentGlucoseSignal);
-                GeneralDeclaration.Gl32data.TotalRecords = count == null ? 0 : count[0];
-                GeneralDeclaration.CurrentGlucoseSignal = Enums.Enums.GL32SignalType.MemContent;
-                for (int recordNumber = 1; count != null && recordNumber <= GeneralDeclaration.Gl32data.TotalRecords; recordNumber++)
+                List<byte[]> records = ReadRecords(GeneralDeclaration.Gl32Signal.RecordCount, GeneralDeclaration.Gl32Signal.RecordContent, Enums.Enums.GL32SignalType.MemCount, Enums.Enums.GL32SignalType.MemContent);
+                if (records == null)
                 {
-                    byte[] record = Exchange(GeneralDeclaration.SpManager, GeneralDeclaration.Gl32Signal.RecordContent(recordNumber), GeneralDeclaration.ResponseTimeoutInMilliSeconds, GeneralDeclaration.CurrentGlucoseSignal);
-                    if (record == null)
-                    {
-                        count = null;
-                    }
-                    else
-                    {
-                        GeneralDeclaration.Gl32data.Records.Add(record);
-                    }
-                }
-
-                if (count == null)
-                {
-                    HelperMethods.WriteIntoMemoryLog($"{GeneralDeclaration.CurrentGlucoseSignal} : Timeout");
                     details.connErrorCode = Enums.Enums.ConnectionErrorCode.DataTransferFailure;
                     return details;
                 }
+
+                GeneralDeclaration.Gl32data.TotalRecords = records.Count;
+                GeneralDeclaration.Gl32data.Records = records;
             }
 
             try
@@ -214,6 +185,35 @@ namespace Evmeria.DeviceCommunicator.SerialSupportLib
             string deviceName = IDConfirmSignal.GetDeviceName(answers.ToArray());
             HelperMethods.WriteIntoMemoryLog($"{port.PortName} : IDConfirm : DeviceName Recived: {deviceName}");
             return deviceName.Equals(deviceIdentifierName, StringComparison.InvariantCultureIgnoreCase);
+        }
+
+        /// <summary>
+        /// Reads the record count, then records 1 to the count, from the open port; null when a
+        /// step got no answer.
+        /// </summary>
+        private static List<byte[]> ReadRecords(byte[] countSignal, Func<int, byte[]> recordSignal, object countStep, object recordStep)
+        {
+            byte[] count = Exchange(GeneralDeclaration.SpManager, countSignal, GeneralDeclaration.ResponseTimeoutInMilliSeconds, countStep);
+            if (count == null)
+            {
+                HelperMethods.WriteIntoMemoryLog($"{countStep} : Timeout");
+                return null;
+            }
+
+            var records = new List<byte[]>();
+            for (int recordNumber = 1; recordNumber <= count[0]; recordNumber++)
+            {
+                byte[] record = Exchange(GeneralDeclaration.SpManager, recordSignal(recordNumber), GeneralDeclaration.ResponseTimeoutInMilliSeconds, recordStep);
+                if (record == null)
+                {
+                    HelperMethods.WriteIntoMemoryLog($"{recordStep} {recordNumber} : Timeout");
+                    return null;
+                }
+
+                records.Add(record);
+            }
+
+            return records;
         }
 
         /// <summary>
