@@ -13,7 +13,6 @@ namespace Evmeria.HMPro.Client.Common
         public chForgotPassword()
         {
             InitializeComponent();
-            Owner = Application.Current.MainWindow;
         }
 
         private void btnSend_Click(object sender, RoutedEventArgs e)

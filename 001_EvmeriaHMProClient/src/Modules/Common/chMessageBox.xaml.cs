@@ -14,11 +14,6 @@ namespace Evmeria.HMPro.Client.Modules.Common
         public chMessageBox()
         {
             InitializeComponent();
-            if (Application.Current.MainWindow != this)
-            {
-                Owner = Application.Current.MainWindow;
-            }
-
             Loaded += chMessageBox_Loaded;
         }
 
