@@ -16,7 +16,7 @@ namespace Evmeria.Tests
     public class SerialMonitorTests : IDisposable
     {
         private readonly ScriptedDevices devices = new ScriptedDevices();
-        private readonly List<Process> cables = new List<Process>();
+        private readonly List<KeyValuePair<Process, string>> cables = new List<KeyValuePair<Process, string>>();
 
         private static readonly byte[][] Records =
         {
@@ -32,15 +32,16 @@ namespace Evmeria.Tests
 
         private void Cable(IEnumerable<string> lines, string port)
         {
-            cables.Add(devices.StartCable(lines, port));
+            cables.Add(new KeyValuePair<Process, string>(devices.StartCable(lines, port), port));
         }
 
         public void Dispose()
         {
-            foreach (Process cable in cables)
+            foreach (KeyValuePair<Process, string> cable in cables)
             {
-                cable.Kill();
-                cable.WaitForExit();
+                cable.Key.Kill();
+                cable.Key.WaitForExit();
+                System.IO.File.Delete(cable.Value);
             }
         }
 
