@@ -39,12 +39,15 @@ namespace Evmeria.Tests
         {
             string name = "Prolific USB-to-Serial Comm Port";
             Assert.False(HelperMethods.CheckIfDeviceDriversInstalled(name));
+            Assert.False(HelperMethods.CheckIfDeviceDriversInstalled(GeneralDeclaration.GLDriverName));
+            Assert.EndsWith(@"drivers\PL2303_Prolific_DriverInstaller_v1210.exe", GeneralDeclaration.CommonApplicationDataPath + @"drivers\" + GeneralDeclaration.gldriverFileName);
             Assert.Equal(Enumeration.ProlificDriverVersionCheck.SUPPORT3_3_11_152, HelperMethods.CheckValidProlificDeviceDrivers(name, "3.3.11.152"));
             using (RegistryKey driver = Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Control\Class\{4d36e978-e325-11ce-bfc1-08002be10318}\0003"))
             {
                 driver.SetValue("DriverDesc", name);
                 driver.SetValue("DriverVersion", "3.8.39.0");
                 Assert.True(HelperMethods.CheckIfDeviceDriversInstalled(name));
+                Assert.True(HelperMethods.CheckIfDeviceDriversInstalled(GeneralDeclaration.GLDriverName));
                 Assert.False(HelperMethods.CheckIfDeviceDriversInstalled("Silicon Labs CP210x USB to UART Bridge"));
                 Assert.Equal(Enumeration.ProlificDriverVersionCheck.NOTSUPPORTED, HelperMethods.CheckValidProlificDeviceDrivers(name, "3.3.11.152"));
                 driver.SetValue("DriverVersion", "3.3.11.152");

@@ -65,11 +65,11 @@ namespace Evmeria.HMPro.Core.Utility
         public static string CommonApplicationDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Evmeria HealthManager Pro\";
 
         /// <summary>
-        /// The drivers of the glucose and blood pressure cables, and their installers under drivers\.
+        /// The drivers of the glucose and blood pressure cables (both the Prolific serial cable), and their installers under drivers\.
         /// </summary>
-        public static string GLDriverName = ConfigurationManager.AppSettings["GLDriverName"];
+        public static string GLDriverName = "Prolific USB-to-Serial Comm Port";
         public static string BMDriverName = "Prolific USB-to-Serial Comm Port";
-        public static string gldriverFileName = ConfigurationManager.AppSettings["gldriverFileName"];
+        public static string gldriverFileName = "PL2303_Prolific_DriverInstaller_v1210.exe";
         public static string bpdriverFileName = "PL2303_Prolific_DriverInstaller_v1210.exe";
 
         /// <summary>
