@@ -36,7 +36,7 @@ namespace Evmeria.Tests
             return lines;
         }
 
-        private static readonly byte[] Personal = { 0x02, 0, 0, 0, 78, 180, 160, 60, 190, 0, 0 };
+        private static readonly byte[] Personal = { 0x83, 0, 0, 0, 78, 180, 160, 60, 190, 0, 0 };
 
         [Fact]
         public void PM90_ReadsTheUserOverTheBridge()
@@ -48,7 +48,8 @@ namespace Evmeria.Tests
             Assert.Equal(General.ConnectionStatus.Success, observation.ConnectionStatus);
             UserDetailsForHeartRateMonitor user = observation.userDetails;
             Assert.Equal(new[] { 78, 180, 160, 60, 190 }, new[] { user.weight, user.height, user.HiLimit, user.LoLimit, user.HRMax });
-            Assert.Contains("Personal Data Packet  2 0 0 0 78 180 160 60 190 0 0", File.ReadAllText(@"C:\Log\Log.txt"));
+            Assert.Equal(General.Gender.Female, user.Gender);
+            Assert.Contains("Personal Data Packet  131 0 0 0 78 180 160 60 190 0 0", File.ReadAllText(@"C:\Log\Log.txt"));
         }
 
         [Fact]
@@ -96,9 +97,9 @@ namespace Evmeria.Tests
         private static readonly string ConfigRequest = Command(3, 32, 0, 82);
 
         // "ECG", firmware 10203, total size 34816 (two blocks of 256 samples/s x 68), device id
-        // 0A1B2C3D, 256 samples/s, button beep on, heart beep off.
+        // 0A1B2C3D, 256 samples/s, button beep on, heart beep off, reserved bytes 199 and 200 before the DC offset.
         private static readonly byte[] Config = Block(256, At(0, 0x45, 0x43, 0x47), At(3, 0xDB, 0x27), At(9, 0x00, 0x88, 0x00, 0x00),
-            At(19, 0x0A, 0x1B, 0x2C, 0x3D), At(23, 0x00, 0x01), At(28, 1, 0));
+            At(19, 0x0A, 0x1B, 0x2C, 0x3D), At(23, 0x00, 0x01), At(28, 1, 0), At(52, 199, 200, 212));
 
         /// <summary>
         /// One measurement block: header (BCD clock, 8 sample bytes, heart rate), samples, info, checksum.
@@ -161,10 +162,11 @@ namespace Evmeria.Tests
             Assert.Equal("0A1B2C3D", config.strDeviceID);
             Assert.Equal(256, config.SamplingRate);
             Assert.Equal(1, config.BtnBeep);
+            Assert.Equal(new byte[] { 199, 200 }, new[] { config.Reserve7, config.Reserve8 });
         }
 
         [Fact]
-        public void ME80_Errors_NoDeviceBadChecksumAndBadBlock()
+        public void ME80_Errors_NoDeviceBadChecksumBadBlockAndSilence()
         {
             Assert.False(new ME80().CheckIfDeviceIsConnected());
             ECGObservations none = new ME80().Download();
@@ -184,6 +186,9 @@ namespace Evmeria.Tests
             Assert.Equal(General.ConnectionStatus.Failure, badBlock.ConnectionStatus);
             Assert.Equal(General.ConnectionErrorCode.DataTransferFailure, badBlock.ConnectionErrorCode);
             Assert.Empty(badBlock.ECGMeasurements);
+
+            devices.Plug("10C4_EA80", new[] { Prime, ConfigRequest, "< " + ScriptedDevices.Hex(Config) }.Concat(Measurement(0x38, 0x30, 72, true).Take(5)));
+            Assert.Equal(General.ConnectionStatus.Failure, new ME80().Download().ConnectionStatus);
         }
     }
 }

@@ -115,6 +115,7 @@ namespace Evmeria.Tests
             DiagnosticScale reading2 = observation.AllObservations[2].Single();
             Assert.Equal(58.3m, reading2.WeightInKG);
             Assert.Equal(2600, reading2.AMR);
+            Assert.Equal(new[] { 1, 1, 2 }, user1.Append(reading2).Select(reading => reading.UserId));
             Assert.Empty(observation.AllObservations[3]);
         }
 

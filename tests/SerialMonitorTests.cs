@@ -127,6 +127,7 @@ namespace Evmeria.Tests
         {
             var lines = new List<string> { "> AA F4 F4 F4 F4 F4 F4 F4", "< 55 F4 F4 F4 F4 F4 F4 F4", "> A2 F4 F4 F4 F4 F4 F4 F4", "< 02 F4 F4 F4 F4 F4 F4 F4",
                 "> A3 01 F4 F4 F4 F4 F4 F4", "< 01 23 23 11 05 08 30 40", "> A3 02 F4 F4 F4 F4 F4 F4", "< 00 98 24 02 29 19 05 80" };
+            lines.AddRange(lines.Take(3).Concat(new[] { "< 00 F4 F4 F4 F4 F4 F4 F4" }));
             Cable(lines, "/dev/ttyUSB6");
             BloodGlucoseObservation observation = new GL32().ReadData();
             Assert.Equal(General.ConnectionStatus.Success, observation.ConnectionStatus);
@@ -135,6 +136,9 @@ namespace Evmeria.Tests
             Assert.Equal(new[] { 6.83m, 5.44m }, readings.Select(reading => reading.SugarInmmolL));
             Assert.Equal(new[] { new DateTime(2023, 11, 5, 8, 30, 0), new DateTime(2024, 2, 29, 19, 5, 0) }, readings.Select(reading => reading.Time));
             Assert.Equal(new[] { General.MeasurementType.Pre, General.MeasurementType.Post }, readings.Select(reading => reading.MeasurementType).ToArray());
+
+            BloodGlucoseObservation empty = new GL32().ReadData();
+            Assert.Equal(new object[] { General.ConnectionStatus.Failure, General.ConnectionErrorCode.NoDataFound }, new object[] { empty.ConnectionStatus, empty.ConnectionErrorCode });
         }
     }
 }

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.InteropServices;
 using Evmeria.DeviceCommunicator.Scripted;
 
 namespace Evmeria.DeviceCommunicator.UsbSupportLib
@@ -183,9 +182,17 @@ namespace Evmeria.DeviceCommunicator.UsbSupportLib
             public byte DataBits, Parity, StopBits, FlowControl;
         }
 
+        /// <summary>
+        /// The open devices by handle; a closed handle is no longer here, so it is an invalid handle.
+        /// </summary>
+        private static readonly Dictionary<IntPtr, Uart> Opened = new Dictionary<IntPtr, Uart>();
+        private static int lastHandle;
+
         private static Uart Get(IntPtr device)
         {
-            return device == IntPtr.Zero ? null : GCHandle.FromIntPtr(device).Target as Uart;
+            Uart uart;
+            Opened.TryGetValue(device, out uart);
+            return uart;
         }
 
         public static int HidUart_GetNumDevices(ref uint numDevices, ushort vid, ushort pid)
@@ -208,19 +215,14 @@ namespace Evmeria.DeviceCommunicator.UsbSupportLib
                 return (int)HID_UART_STATUS.HID_UART_DEVICE_NOT_FOUND;
             }
 
-            device = GCHandle.ToIntPtr(GCHandle.Alloc(new Uart { Device = found }));
+            device = new IntPtr(++lastHandle);
+            Opened[device] = new Uart { Device = found };
             return (int)HID_UART_STATUS.HID_UART_SUCCESS;
         }
 
         public static int HidUart_Close(IntPtr device)
         {
-            if (Get(device) == null)
-            {
-                return (int)HID_UART_STATUS.HID_UART_INVALID_HANDLE;
-            }
-
-            GCHandle.FromIntPtr(device).Free();
-            return (int)HID_UART_STATUS.HID_UART_SUCCESS;
+            return (int)(Opened.Remove(device) ? HID_UART_STATUS.HID_UART_SUCCESS : HID_UART_STATUS.HID_UART_INVALID_HANDLE);
         }
 
         public static int HidUart_SetUartConfig(IntPtr device, uint baudRate, byte dataBits, byte parity, byte stopBits, byte flowControl)

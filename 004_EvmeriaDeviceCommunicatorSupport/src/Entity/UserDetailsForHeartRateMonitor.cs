@@ -7,9 +7,6 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Entity
     {
         #region Properties
 
-        /// <summary>
-        /// A Gender that is never set is 0, which is not a defined member.
-        /// </summary>
         public General.Gender Gender { get; set; }
 
         public int age { get; set; }

@@ -174,10 +174,10 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Measure
                                                     .ToArray());
             i = i + 2;
 
-            Reserve7 = bytesData[i + 1];
+            Reserve7 = bytesData[i];
             i++;
 
-            Reserve8 = bytesData[i + 1];
+            Reserve8 = bytesData[i];
             i++;
 
             DCOffset = HelperMethods.ConvertBytesToInt16(bytesData.Skip(i).Take(2)

@@ -12,7 +12,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodGlucose
     /// <summary>
     /// Purpose : To read the GL32 glucose meter over its serial cable through the serial library's
     /// GL32 exchange (shake, record count, each 8-byte record in the glucose meters' BCD layout);
-    /// its readings come under the one key 0.
+    /// its readings come under the one key 0, and an empty memory is a failure with NoDataFound.
     /// </summary>
     public class GL32
     {
@@ -20,6 +20,11 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodGlucose
         {
             DataTransferDetails details = new DataTransferService().ReadGlucoseData();
             var observations = new Dictionary<int, List<BloodGlucose>>();
+            if (details.connStatus == SerialEnums.ConnectionStatus.Success && details.allGlucoseRecords.Count == 0)
+            {
+                details.connStatus = SerialEnums.ConnectionStatus.Failure;
+                details.connErrorCode = SerialEnums.ConnectionErrorCode.NoDataFound;
+            }
             if (details.connStatus == SerialEnums.ConnectionStatus.Success)
             {
                 observations.Add(0, details.allGlucoseRecords.Select(record => new BloodGlucose

@@ -651,6 +651,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.DiagnosticScale
                 diagnosticScale.LowerBodyMuscles = (decimal)allUserData[arrayIndex + 80, userWiseObservationCount] / 10;
                 diagnosticScale.BMR = allUserData[arrayIndex + 88, userWiseObservationCount];
                 diagnosticScale.AMR = General.GetUserAMRForBF105(diagnosticScale.BMR, userDetail.Gender, userDetail.ActivityLevel);
+                diagnosticScale.UserId = userDetail.UserId;
 
                 // Range checks only write to the log. Values out of range are still returned.
                 if (diagnosticScale.WeightInKG < 5 || diagnosticScale.WeightInKG > 150)

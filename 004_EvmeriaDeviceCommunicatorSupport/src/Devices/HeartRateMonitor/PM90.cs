@@ -418,6 +418,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.HeartRateMonitor
                 // Byte 0 holds gender and activity, and bytes 4–8 are read as plain values from 0
                 // to 255. Each value depends on the personal packet having been read in full.
                 General.GetGenderAndAct(personalDataPacket[0], ref myGender, ref myAct);
+                user.Gender = myGender;
                 user.weight = Convert.ToInt32(personalDataPacket[4].ToString());
                 user.height = Convert.ToInt32(personalDataPacket[5].ToString());
                 user.HiLimit = Convert.ToInt32(personalDataPacket[6].ToString());
