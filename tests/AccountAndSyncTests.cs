@@ -87,9 +87,18 @@ namespace Evmeria.Tests
             var weight = new ScaleMeasurements { weight = 72.5, bodyFat = 23.5, bodyWater = 55.0, musclePercentage = 40.1, boneWeight = 3.1, bmr = 1650, amr = 2475, userMode = 1, Device = new DeviceDetails { name = (int)Enumeration.Devices.BF105, id = "", sourceOS = "PC" }, id = 1709623800, itemUpdate = 1709623900 };
             var details = new DataTransferDetails
             {
-                BPTransferedDataForAllUsers = new List<AllUsersBloodPresureTransferedData> { new AllUsersBloodPresureTransferedData { BPMeasurementstoupload = new List<BPMeasurements> { pressure } } },
+                // Two users of the same monitor and scale: each user's readings are uploaded.
+                BPTransferedDataForAllUsers = new List<AllUsersBloodPresureTransferedData>
+                {
+                    new AllUsersBloodPresureTransferedData { BPMeasurementstoupload = new List<BPMeasurements> { pressure } },
+                    new AllUsersBloodPresureTransferedData { BPMeasurementstoupload = new List<BPMeasurements> { new BPMeasurements { systole = 131, diastole = 84, id = 1700000500 } } }
+                },
                 glucoseMeasurementList = new List<GlucoseMeasurements> { glucose },
-                ScaleTransferedDataForAllUsers = new List<AllUsersScaleTransferedData> { new AllUsersScaleTransferedData { ScaleMeasurements = new List<ScaleMeasurements> { weight } } }
+                ScaleTransferedDataForAllUsers = new List<AllUsersScaleTransferedData>
+                {
+                    new AllUsersScaleTransferedData { ScaleMeasurements = new List<ScaleMeasurements> { weight } },
+                    new AllUsersScaleTransferedData { ScaleMeasurements = new List<ScaleMeasurements> { new ScaleMeasurements { weight = 58.3, userMode = 2, id = 1709700000 } } }
+                }
             };
 
             var helpers = new HelpersClass();
@@ -97,12 +106,14 @@ namespace Evmeria.Tests
             Assert.Equal("Success", helpers.UploadData(details, "BloodGlucoseMonitor"));
             Assert.Equal("Success", helpers.UploadData(details, "DiagnosticScaleMonitor"));
 
-            JObject storedPressure = (JObject)Stored("bloodPressure").Single();
+            Assert.Equal(new[] { 120, 131 }, Stored("bloodPressure").Select(reading => (int)reading["systole"]));
+            JObject storedPressure = (JObject)Stored("bloodPressure").First();
             Assert.Equal(new object[] { 120, 80, 93, 70, 42, 1700000000L, 1700000100L },
                 new object[] { (int)storedPressure["systole"], (int)storedPressure["diastole"], (int)storedPressure["meanArterialPressure"], (int)storedPressure["pulse"], (int)storedPressure["Device"]["name"], (long)storedPressure["id"], (long)storedPressure["itemUpdate"] });
             JObject storedGlucose = (JObject)Stored("bloodGlucose").Single();
             Assert.Equal(new object[] { 6.83, 1, 56, 1700000200L }, new object[] { (double)storedGlucose["glucose"], (int)storedGlucose["mealMarker"], (int)storedGlucose["device"]["name"], (long)storedGlucose["id"] });
-            JObject storedWeight = (JObject)Stored("weight").Single();
+            Assert.Equal(new[] { 72.5, 58.3 }, Stored("weight").Select(reading => (double)reading["weight"]));
+            JObject storedWeight = (JObject)Stored("weight").First();
             Assert.Equal(new object[] { 72.5, 23.5, 25, 1709623800L }, new object[] { (double)storedWeight["weight"], (double)storedWeight["bodyFat"], (int)storedWeight["Device"]["name"], (long)storedWeight["id"] });
         }
 

@@ -229,9 +229,10 @@ namespace Evmeria.HMPro.Client.HelperClass
                 {
                     if (transferreddata.BPTransferedDataForAllUsers.Count > 0)
                     {
+                        objbpDataupload.data = new List<BPMeasurements>();
                         foreach (var userdev in transferreddata.BPTransferedDataForAllUsers)
                         {
-                            objbpDataupload.data = userdev.BPMeasurementstoupload;
+                            objbpDataupload.data.AddRange(userdev.BPMeasurementstoupload);
                         }
                     }
                 }
@@ -239,9 +240,10 @@ namespace Evmeria.HMPro.Client.HelperClass
                 {
                     if (transferreddata.ScaleTransferedDataForAllUsers.Count > 0)
                     {
+                        objscaleDataupload.data = new List<ScaleMeasurements>();
                         foreach (var userdev in transferreddata.ScaleTransferedDataForAllUsers)
                         {
-                            objscaleDataupload.data = userdev.ScaleMeasurements;
+                            objscaleDataupload.data.AddRange(userdev.ScaleMeasurements);
                         }
                     }
                 }

@@ -61,11 +61,11 @@ namespace Evmeria.HMPro.Client.Modules.Common
             }
             else if (GeneralDeclaration.CurrentAppCulture == "fr-FR")
             {
-                link = "https://www.vendor.example/web/de/";
+                link = "https://www.vendor.example/web/fr/";
             }
             else if (GeneralDeclaration.CurrentAppCulture == "it-IT")
             {
-                link = "https://www.vendor.example/web/de/";
+                link = "https://www.vendor.example/web/it/";
             }
             else
             {

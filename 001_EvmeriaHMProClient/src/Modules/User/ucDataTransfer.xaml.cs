@@ -269,7 +269,7 @@ namespace Evmeria.HMPro.Client.Modules.User
                 // The port reported by the library is stored in the shared
                 // GeneralDeclaration.dataTransferPort, except for the two models named here. That
                 // port is what the BC58 and BC80 reads pass in.
-                if (deviceName != ((Enumeration.Devices)Enumeration.Devices.BC80).ToString() && deviceName != ((Enumeration.Devices)Enumeration.Devices.BM75).ToString())
+                if (selectedDevice != Enumeration.Devices.BC80 && selectedDevice != Enumeration.Devices.BM75)
                     GeneralDeclaration.dataTransferPort = response.dataTransferPort;
 
                 if (response.AllObservations != null && response.AllObservations.Any())
@@ -696,7 +696,6 @@ namespace Evmeria.HMPro.Client.Modules.User
                     {
                         diagnosticScaleMeasurement.id = GeneralMethods.DateTimeToUnix(ds.Time);
                     }
-                    diagnosticScaleMeasurement.id = GeneralMethods.DateTimeToUnix(ds.Date);
                     diagnosticScaleMeasurement.itemUpdate = GeneralMethods.DateTimeToUnix(DateTime.Now);
                     devices.name = deviceId;
                     devices.id = "";
