@@ -60,8 +60,9 @@ namespace HealthManagerDriverFix
                     else
                     {
                         // Read straight after the P/Invoke, before any other call can reset the
-                        // last error. Codes not listed below are not logged at all.
+                        // last error. Every code is logged, and those listed below with their meaning.
                         int err = Marshal.GetLastWin32Error();
+                        ApplicationErrorLog("Driver update failed with error code " + err + ".");
                         if (err == ERROR_FILE_NOT_FOUND)
                         {
                             ApplicationErrorLog("The path that was specified for FullInfPath does not exist.");
@@ -146,11 +147,11 @@ namespace HealthManagerDriverFix
                             {
                                 // Only "Device Parameters" is opened writable, so the write in
                                 // Search_For_Registry_Value needs write access to HKLM at this
-                                // level. If that is refused, the exception is dropped silently and
-                                // the key stays unchanged.
+                                // level. If that is refused, the key stays unchanged and the
+                                // error is logged.
                                 Search_For_Registry_Value(registryKey.OpenSubKey(subFolderName, true));
                             }
-                            catch (Exception) { }
+                            catch (Exception ex) { ApplicationErrorLog(ex.Message); }
                         }
                         else
                         {
@@ -168,7 +169,7 @@ namespace HealthManagerDriverFix
         public static void Search_For_Registry_Value(RegistryKey subKey)
         {
             // subKey is not null-checked here. A null passed from OpenSubKey throws, and the
-            // caller's catch absorbs it.
+            // caller's catch logs it.
             if (subKey.ValueCount > 0)
             {
                 for (int i = 0; i < subKey.ValueCount; i++)
