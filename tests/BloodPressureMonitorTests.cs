@@ -138,16 +138,48 @@ namespace Evmeria.Tests
         }
 
         [Fact]
-        public void UndecodableRecord_GivesFormatErrorOrKeepsTheRecordsBefore()
+        public void UndecodableRecord_GivesFormatError()
         {
             devices.Plug("0C45_7406", ScriptedDevices.AndonMonitor(AndonRecords[0], new byte[] { 95, 55, 70, 0x00, 0x0C, 14, 7, 23 }));
-            BloodPressureObservation observation = new BC58().ReadData("");
-            Assert.Equal(General.ConnectionStatus.Failure, observation.ConnectionStatus);
-            Assert.Equal(General.ConnectionErrorCode.FormateDataError, observation.ConnectionErrorCode);
+            foreach (BloodPressureObservation observation in new[] { new BC58().ReadData(""), new BM55().ReadData(), new BM85().ReadData() })
+            {
+                Assert.Equal(General.ConnectionStatus.Failure, observation.ConnectionStatus);
+                Assert.Equal(General.ConnectionErrorCode.FormateDataError, observation.ConnectionErrorCode);
+            }
+        }
 
-            observation = new BM55().ReadData();
-            Assert.Equal(General.ConnectionStatus.Success, observation.ConnectionStatus);
-            AssertReading(observation.AllObservations[1].Single(), 120, 80, 70, new DateTime(2023, 5, 12, 14, 7, 0), true);
+        [Fact]
+        public void BM55AndBM85_ReadAgainOnTheSameInstanceAfterAFailure()
+        {
+            var bm55 = new BM55();
+            var bm85 = new BM85();
+            Assert.Equal(General.ConnectionStatus.Failure, bm55.ReadData().ConnectionStatus);
+            Assert.Equal(General.ConnectionStatus.Failure, bm85.ReadData().ConnectionStatus);
+            devices.Plug("0C45_7406", ScriptedDevices.AndonMonitor(AndonRecords));
+            AssertAndonReadings(bm55.ReadData());
+            AssertAndonReadings(bm55.ReadData());
+            AssertAndonReadings(bm85.ReadData());
+            AssertAndonReadings(bm85.ReadData());
+        }
+
+        [Fact]
+        public void BM75_StopsPollingAnUnpluggedDevice()
+        {
+            Evmeria.DeviceCommunicator.BM70UsbLibrary.GeneralDeclaration.usb = new Evmeria.DeviceCommunicator.BM70UsbLibrary.UsbHidPort();
+            // The device sends its records, then nothing more: no run of empty reports ends the polling.
+            List<string> script = ScriptedDevices.BM75Monitor(1, 0, new byte[] { 0x53, 0x2F, 9, 5, 0x00, 128, 82, 72 });
+            devices.Plug("0B0C_2329", script.Take(script.IndexOf("< 00 00 00 00 00 00 00 00 00") - 1));
+            var read = System.Threading.Tasks.Task.Run(() => new BM75().ReadData());
+            System.Threading.Thread.Sleep(300);
+            // Unplugged: the removal handler leaves an unbound port, so the next poll cannot be sent.
+            for (int i = 0; i < 50 && !read.Wait(200); i++)
+            {
+                Evmeria.DeviceCommunicator.BM70UsbLibrary.GeneralDeclaration.usb = new Evmeria.DeviceCommunicator.BM70UsbLibrary.UsbHidPort();
+            }
+
+            Assert.True(read.IsCompleted);
+            Assert.Equal(General.ConnectionStatus.Failure, read.Result.ConnectionStatus);
+            Assert.Equal(General.ConnectionErrorCode.DataTransferFailure, read.Result.ConnectionErrorCode);
         }
 
         [Fact]

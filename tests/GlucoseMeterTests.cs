@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Evmeria.DeviceCommunicator.SCSISupportLib;
 using Evmeria.DeviceCommunicator.SupportLib.Devices.BloodGlucose;
@@ -67,6 +68,36 @@ namespace Evmeria.Tests
             BloodGlucoseObservation undecodable = new GL40().ReadData();
             Assert.Equal(General.ConnectionStatus.Failure, undecodable.ConnectionStatus);
             Assert.Equal(General.ConnectionErrorCode.FormateDataError, undecodable.ConnectionErrorCode);
+        }
+
+        [Fact]
+        public void GL44_ReadsAgainOnTheSameInstanceAfterAFailure()
+        {
+            var meter = new GL44();
+            Assert.Equal(General.ConnectionStatus.Failure, meter.ReadData().ConnectionStatus);
+            devices.Plug("04D9_F095", ScriptedDevices.GlucoseMeter(true, Records));
+            AssertReadings(meter.ReadData(), 19);
+            AssertReadings(meter.ReadData(), 19);
+        }
+
+        [Fact]
+        public void GlucoseMeters_FailWhenAPacketNeverGetsReady()
+        {
+            string[] header = { "> 0A", "< 0A", "> 0C 45 00 00 00 00 00 00" };
+            List<string> gl44 = ScriptedDevices.GlucoseMeter(true, Records);
+            var reads = new List<Func<BloodGlucoseObservation>>
+            {
+                () => { devices.Plug("1267_30FF", header); return new GL40().ReadData(); },
+                () => { devices.Plug("04D9_F095", header); return new GL44().ReadData(); },
+                () => { devices.Plug("04D9_F095", gl44.Take(gl44.IndexOf("> 0C 61 00 00 00 00 00 00") + 1)); return new GL44().ReadData(); }
+            };
+            foreach (Func<BloodGlucoseObservation> read in reads)
+            {
+                var task = System.Threading.Tasks.Task.Run(read);
+                Assert.True(task.Wait(20000));
+                Assert.Equal(General.ConnectionStatus.Failure, task.Result.ConnectionStatus);
+                Assert.Equal(General.ConnectionErrorCode.DataTransferFailure, task.Result.ConnectionErrorCode);
+            }
         }
 
         [Fact]

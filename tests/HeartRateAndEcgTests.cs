@@ -43,7 +43,12 @@ namespace Evmeria.Tests
         {
             devices.Plug("0E6A_0103", PM90Watch(Personal));
             Assert.True(new PM90().CheckIfDeviceIsConnected());
-            Directory.CreateDirectory("C:/Log");
+            // The log folder is made when missing.
+            if (Directory.Exists("C:/Log"))
+            {
+                Directory.Delete("C:/Log", true);
+            }
+
             HeartRateMonitorObservation observation = new PM90().ReadData();
             Assert.Equal(General.ConnectionStatus.Success, observation.ConnectionStatus);
             UserDetailsForHeartRateMonitor user = observation.userDetails;
@@ -124,10 +129,17 @@ namespace Evmeria.Tests
         [Fact]
         public void ME80_DownloadsConfigurationAndMeasurements()
         {
-            devices.Plug("10C4_EA80", new[] { Prime, ConfigRequest, "< " + ScriptedDevices.Hex(Config) }
-                .Concat(Measurement(0x38, 0x30, 72, true)).Concat(Measurement(0x39, 0x45, 95, true)).Concat(new[] { Command(4, 25, 0, 82, 22) }));
+            string[] session = { Prime, ConfigRequest, "< " + ScriptedDevices.Hex(Config) };
+            string[] stop = { Command(4, 25, 0, 82, 22) };
+            devices.Plug("10C4_EA80", session.Concat(Measurement(0x38, 0x30, 72, true)).Concat(Measurement(0x39, 0x45, 95, true)).Concat(stop)
+                .Concat(session).Concat(Measurement(0x38, 0x30, 60, true)).Concat(Measurement(0x39, 0x45, 61, true)).Concat(stop));
             Assert.True(new ME80().CheckIfDeviceIsConnected());
-            ECGObservations observations = new ME80().Download();
+            var recorder = new ME80();
+            ECGObservations observations = recorder.Download();
+            // A second download on the same recorder opens it again and leaves the first result as it was.
+            ECGObservations again = recorder.Download();
+            Assert.Equal(General.ConnectionStatus.Success, again.ConnectionStatus);
+            Assert.Equal(new byte[] { 60, 61 }, again.ECGMeasurements.Select(measurement => measurement.HeartRate));
 
             Assert.Equal(General.ConnectionStatus.Success, observations.ConnectionStatus);
             Assert.Equal(2, observations.ECGMeasurements.Count);

@@ -97,6 +97,7 @@ namespace Evmeria.Tests
             Assert.Equal(General.Unit.Lb, observation.Unit);
             Assert.Equal(General.Language.English, observation.Language);
             Assert.True(observation.GuestMode);
+            Assert.Equal(new DateTime(2024, 3, 6, 9, 15, 0), observation.SystemDate);
 
             UserDetail first = observation.UserDetails[1], second = observation.UserDetails[2];
             Assert.Equal(new object[] { 1, "ABC", new DateTime(1980, 5, 17), 175, General.Gender.Male, 3, 2, 70 },

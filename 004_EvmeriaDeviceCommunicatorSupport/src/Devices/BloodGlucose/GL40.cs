@@ -36,6 +36,10 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodGlucose
         /// packet.
         /// </summary>
         private const int sleepTimeBetweenRemainingData = 30;
+        /// <summary>
+        /// Milliseconds a packet may take to become ready before the read fails.
+        /// </summary>
+        private const int readyPacketTimeout = 5000;
         private string errorMessage = string.Empty;
         private string stackTrace = string.Empty;
         private ConnectionErrorCode connectionErrorCode;
@@ -248,15 +252,16 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodGlucose
                 var myData1 = new byte[40];
 
                 // Polls with report ID 0x0B until byte 1 is 0x01, which the loop treats as a ready
-                // packet. There is no timeout, so a meter that never answers keeps this loop
-                // waiting.
+                // packet. A meter that sends none within readyPacketTimeout fails the read.
+                DateTime readyDeadline = DateTime.Now.AddMilliseconds(readyPacketTimeout);
                 do
                 {
                     myData1[0] = 0x0B;
                     device.GetInputReport(ref myData1);
                     Thread.Sleep(sleepTimeBetweenRemainingData);
                 }
-                while (myData1[1] != 0x01);
+                while (myData1[1] != 0x01 && DateTime.Now < readyDeadline);
+                if (myData1[1] != 0x01) throw new TimeoutException("No ready packet from the meter");
                 this.UpdateRecievedMessage(myData1);
                 // Only this call sets totalDataBytes. If the count is zero the data loop below is
                 // skipped.
@@ -267,13 +272,15 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodGlucose
                 {
                     var myData = new byte[40];
 
+                    readyDeadline = DateTime.Now.AddMilliseconds(readyPacketTimeout);
                     do
                     {
                         myData[0] = 0x0B;
                         device.GetInputReport(ref myData);
                         Thread.Sleep(sleepTimeBetweenRemainingData);
                     }
-                    while (myData[1] != 0x01);
+                    while (myData[1] != 0x01 && DateTime.Now < readyDeadline);
+                    if (myData[1] != 0x01) throw new TimeoutException("No ready packet from the meter");
                     this.UpdateRecievedMessage(myData);
                     this.FormateReceivedData(myData, false);
                 }

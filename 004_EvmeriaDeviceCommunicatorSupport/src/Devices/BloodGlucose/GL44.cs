@@ -82,6 +82,11 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodGlucose
         private const int sleepTimeBetweenRemainingData = 300;
 
         /// <summary>
+        /// The milliseconds a header or block may take to become ready before the read fails
+        /// </summary>
+        private const int readyPacketTimeout = 5000;
+
+        /// <summary>
         /// The error message
         /// </summary>
         private string errorMessage = string.Empty;
@@ -110,10 +115,9 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodGlucose
         public BloodGlucoseObservation ReadData()
         {
             var observations = new Dictionary<int, List<BloodGlucose>>();
+            this.ResetTransfer();
             using (var device = this.Initialize())
             {
-                // connectionStatus starts as Success and is only set to Failure, so once a call
-                // fails, later calls on the same instance also skip the transfer.
                 if (this.connectionStatus == ConnectionStatus.Success)
                 {
                     this.SendData(device);
@@ -153,6 +157,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodGlucose
         /// </returns>
         public BloodGlucoseObservation ReadDecimalData()
         {
+            this.ResetTransfer();
             using (var device = this.Initialize())
             {
                 if (this.connectionStatus == ConnectionStatus.Success)
@@ -336,8 +341,6 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodGlucose
                             element = ConversionMethods.ConvertToString(data[i]);
                         }
 
-                        // currentDataIndex is never reset, so an instance reads only one transfer
-                        // correctly.
                         this.allData[this.currentDataIndex] = element;
                         this.currentDataIndex++;
                     }
@@ -370,15 +373,16 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodGlucose
                 var response1 = device.SetOutputReport(ref this.byteSignal0C45);
                 Thread.Sleep(sleepTimeBeforeHeaderData);
                 byte[] headerData = new byte[40];
-                // Polls report 0x0B until byte 1 is 0x01, which marks a ready response; there is
-                // no retry limit or timeout, so this waits as long as the meter never sets that
-                // byte.
+                // Polls report 0x0B until byte 1 is 0x01, which marks a ready response; a meter
+                // that never sets that byte within readyPacketTimeout fails the read.
+                DateTime readyDeadline = DateTime.Now.AddMilliseconds(readyPacketTimeout);
                 do
                 {
                     headerData[0] = 0x0B;
                     device.GetInputReport(ref headerData);
                 }
-                while (headerData[1] != 0x01);
+                while (headerData[1] != 0x01 && DateTime.Now < readyDeadline);
+                if (headerData[1] != 0x01) throw new TimeoutException("No ready header from the meter");
                 // The raw bytes are logged before parsing, so DecimalMessage holds the header even
                 // if parsing fails.
                 this.UpdateRecievedMessage(headerData);
@@ -395,6 +399,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodGlucose
                     byteArray[0] = 0x0A;
                     device.GetInputReport(ref byteArray);
                     var response2 = device.SetOutputReport(ref this.byteSignal0C61);
+                    readyDeadline = DateTime.Now.AddMilliseconds(readyPacketTimeout);
                     do
                     {
                         // Each poll waits first, giving the meter time to fill the block after the
@@ -403,7 +408,8 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodGlucose
                         secodData[0] = 0x0B;
                         device.GetInputReport(ref secodData);
                     }
-                    while (secodData[1] != 0x01);
+                    while (secodData[1] != 0x01 && DateTime.Now < readyDeadline);
+                    if (secodData[1] != 0x01) throw new TimeoutException("No ready block from the meter");
                     Thread.Sleep(sleepTimeBetweenRemainingData);
                     this.UpdateRecievedMessage(secodData);
                     this.FormateReceivedData(secodData, false);
@@ -418,6 +424,17 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodGlucose
                 this.errorMessage = ex.Message;
                 this.stackTrace = ex.StackTrace;
             }
+        }
+
+        /// <summary>
+        /// Starts a transfer afresh, so a read after an earlier one on this instance neither
+        /// carries its failure nor appends to its records and dump.
+        /// </summary>
+        private void ResetTransfer()
+        {
+            this.connectionStatus = ConnectionStatus.Success;
+            this.currentDataIndex = 0;
+            this.recievedMessage = string.Empty;
         }
 
         /// <summary>

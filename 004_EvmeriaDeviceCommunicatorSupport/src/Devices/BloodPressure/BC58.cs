@@ -309,7 +309,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
                     this.SendMessage(device, BC58SignalType.Shake);
 
                     //trigger read
-                    OnReport(device.ReadReport());
+                    OnReport(device.ReadReport(sleepInterval));
 
                     //Wait
                     DateTime time = DateTime.Now;
@@ -378,7 +378,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
                     this.SendMessage(device, BC58SignalType.IDConfirm3);
                     this.SendMessage(device, BC58SignalType.IDConfirm4);
                     //trigger read
-                    OnReport(device.ReadReport());
+                    OnReport(device.ReadReport(sleepInterval));
 
                     //Wait
                     DateTime time = DateTime.Now;
@@ -485,8 +485,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
                 if (responseReceived == true)
                 {
                     // The accumulated bytes are converted to text and compared without regard to
-                    // case. If the name does not match, no status is set here, so the value left
-                    // by the handshake (Success) remains.
+                    // case. A name that does not match stops the read.
                     string processedDeviceName = HelperMethods.ConvertBytesToString(receivedDeviceName.ToArray());
                     HelperMethods.WriteIntoMemoryLog($"IDConfirm : Response Signal : DeviceName Recived: {processedDeviceName}");
 
@@ -496,6 +495,11 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
                         HelperMethods.WriteIntoMemoryLog($"IDConfirm : Response Signal : Predefined DeviceName Matched");
                         // Success
                         connectionStatus = ConnectionStatus.Success;
+                    }
+                    else
+                    {
+                        connectionStatus = ConnectionStatus.Failure;
+                        connectionErrorCode = ConnectionErrorCode.DataTransferFailure;
                     }
                 }
                 else
@@ -534,7 +538,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
                     this.SendMessage(device, BC58SignalType.MemCount);
 
                     //trigger read
-                    OnReport(device.ReadReport());
+                    OnReport(device.ReadReport(sleepInterval));
 
                     //Wait
                     DateTime time = DateTime.Now;
@@ -600,7 +604,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
                         this.SendMessage(device, BC58SignalType.MemContent, processedMemCount);
 
                         //trigger read
-                        OnReport(device.ReadReport());
+                        OnReport(device.ReadReport(sleepInterval));
 
                         //Wait
                         DateTime time = DateTime.Now;

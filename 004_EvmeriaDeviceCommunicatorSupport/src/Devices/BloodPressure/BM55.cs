@@ -38,8 +38,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
         byte[] byteEndCommunication2 = new byte[] { 0x00, 0xF6, 0xF4, 0xF4, 0xF4, 0xF4, 0xF4, 0xF4, 0xF4 };
 
         /// <summary>
-        /// These lists, the name bytes and the record bytes are never cleared in this class. A
-        /// second ReadData on the same instance appends to the data from the first.
+        /// ReadData starts these lists, the name bytes and the record bytes afresh.
         /// </summary>
         List<BloodPressure> ObservationOfMemoryZone1 = new List<BloodPressure>();
         List<BloodPressure> ObservationOfMemoryZone2 = new List<BloodPressure>();
@@ -68,6 +67,11 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
         public BloodPressureObservation ReadData()
         {
             Dictionary<int, List<BloodPressure>> allObservations = new Dictionary<int, List<BloodPressure>>();
+            connectionStatus = ConnectionStatus.Success;
+            ObservationOfMemoryZone1 = new List<BloodPressure>();
+            ObservationOfMemoryZone2 = new List<BloodPressure>();
+            receivedDeviceName.Clear();
+            recordContentSignal.Clear();
             using (HidDevice device = Initialize())
             {
                 if (connectionStatus == ConnectionStatus.Success)
@@ -127,7 +131,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
                 {
                     HelperMethods.WriteIntoMemoryLog("Sending Shake Signal : Attempt : " + (sentSignal + 1).ToString());
                     SendMessage(device, BM55SignalType.Shake);
-                    OnReport(device.ReadReport());
+                    OnReport(device.ReadReport(sleepInterval));
                     DateTime RepeatOnTimeOut = DateTime.Now;
                     while (RepeatOnTimeOut.AddMilliseconds(sleepInterval) > DateTime.Now) { }
                     if (responseReceived) break;
@@ -172,7 +176,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
                     SendMessage(device, BM55SignalType.IDConfirm2);
                     SendMessage(device, BM55SignalType.IDConfirm3);
                     SendMessage(device, BM55SignalType.IDConfirm4);
-                    OnReport(device.ReadReport());
+                    OnReport(device.ReadReport(sleepInterval));
                     DateTime RepeatOnTimeOut = DateTime.Now;
                     while (RepeatOnTimeOut.AddMilliseconds(sleepInterval) > DateTime.Now) { }
                     if (responseReceived) break;
@@ -225,8 +229,6 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
                     {
                         HelperMethods.WriteIntoMemoryLog("Sending " + signalType.ToString() + " : Attempt : " + (sentSignal2 + 1).ToString());
                         SendMessage(device, signalType);
-                        // Only this step reads with a timeout of sleepInterval. The other steps
-                        // call ReadReport without one.
                         OnReport(device.ReadReport(sleepInterval));
                         // This busy-waits sleepInterval (80 ms) after each read before checking
                         // for a reply. It spins the CPU instead of sleeping.
@@ -252,6 +254,11 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
                     {
                         HelperMethods.WriteIntoMemoryLog("IDConfirm : Response Signal : Predefined DeviceName Matched");
                         connectionStatus = ConnectionStatus.Success;
+                    }
+                    else
+                    {
+                        connectionStatus = ConnectionStatus.Failure;
+                        connectionErrorCode = ConnectionErrorCode.DataTransferFailure;
                     }
                 }
                 else
@@ -281,7 +288,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
                 {
                     HelperMethods.WriteIntoMemoryLog("Sending MemCount Signal : Attempt : " + (sentSignal + 1).ToString());
                     SendMessage(device, BM55SignalType.MemCount);
-                    OnReport(device.ReadReport());
+                    OnReport(device.ReadReport(sleepInterval));
                     DateTime RepeatOnTimeOut = DateTime.Now;
                     while (RepeatOnTimeOut.AddMilliseconds(sleepInterval) > DateTime.Now) { }
                     if (responseReceived) break;
@@ -324,7 +331,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
                     {
                         HelperMethods.WriteIntoMemoryLog("Sending RecordContent Signal For Mem : " + sentSignal + "Attempt : " + (sentSignal2 + 1).ToString());
                         SendMessage(device, BM55SignalType.MemContent, sentSignal);
-                        OnReport(device.ReadReport());
+                        OnReport(device.ReadReport(sleepInterval));
                         DateTime RepeatOnTimeOut = DateTime.Now;
                         while (RepeatOnTimeOut.AddMilliseconds(sleepInterval) > DateTime.Now) { }
                         if (responseReceived) break;
@@ -781,9 +788,8 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
             {
                 // Each stored reading is 8 bytes: systolic, diastolic, pulse, flags with month,
                 // day with user group, hour, minute, and year with heartbeat flag. If the byte
-                // count is not a multiple of 8, the last partial record throws when indexed. The
-                // empty catch below then ends decoding, and only the records already added stay in
-                // the zone lists.
+                // count is not a multiple of 8, the last partial record throws when indexed, and
+                // the read fails with a format error.
                 for (int i = 0; i < recordContentSignal.Count; i = i + 8)
                 {
                     int year, month, day, hour, min;
@@ -820,8 +826,8 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
                     year = 2000 + yInByte;
                     bloodPressure.IsRegularHeartbitDetacted = !CheckforLastBit(recordContentSignal[i + 7]);
 
-                    // A month of 0 or above 12, or a day outside the month, throws here. The
-                    // surrounding catch then stops all further decoding.
+                    // A month of 0 or above 12, or a day outside the month, throws here, and the
+                    // read fails with a format error.
                     bloodPressure.Date = new DateTime(year, month, day);
                     bloodPressure.Time = new DateTime(year, month, day, hour, min, 0);
 
@@ -833,7 +839,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
 

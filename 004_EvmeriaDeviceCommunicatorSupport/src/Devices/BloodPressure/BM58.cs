@@ -305,7 +305,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
                     HelperMethods.WriteIntoMemoryLog("Sending Shake Signal : Attempt : " + (attempts + 1));
 
                     this.SendMessage(device, BM58SignalType.Shake);
-                    this.OnReport(device.ReadReport());
+                    this.OnReport(device.ReadReport(sleepInterval));
 
                     DateTime waitStart = DateTime.Now;
                     // The same 80 ms busy wait runs after every try, including the one that
@@ -371,7 +371,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
 
                     // Only one report is read after the four sends. lastSentSignal is then
                     // IDConfirm4, so that reply is decoded as an ID reply.
-                    this.OnReport(device.ReadReport());
+                    this.OnReport(device.ReadReport(sleepInterval));
 
                     DateTime waitStart = DateTime.Now;
                     while (waitStart.AddMilliseconds(sleepInterval) > DateTime.Now)
@@ -437,8 +437,6 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
                         HelperMethods.WriteIntoMemoryLog("Sending " + userSignal.ToString() + " : Attempt : " + (attempts + 1));
 
                         this.SendMessage(device, userSignal);
-                        // This read is given the sleep interval as its timeout, unlike the other
-                        // stages, which call ReadReport with no argument.
                         this.OnReport(device.ReadReport(sleepInterval));
 
                         DateTime waitStart = DateTime.Now;
@@ -470,13 +468,18 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
                 if (this.responseReceived)
                 {
                     // The name is compared without regard to case against the expected identifier.
-                    // On a match the status is set to Success explicitly.
+                    // On a match the status is set to Success explicitly; another name stops the read.
                     string asciiName = HelperMethods.ConvertBytesToString(this.receivedDeviceName.ToArray());
                     HelperMethods.WriteIntoMemoryLog("IDConfirm : Response Signal : DeviceName Recived: " + asciiName);
                     if (asciiName.Equals(this.expectedIDConfirmSignal, StringComparison.InvariantCultureIgnoreCase))
                     {
                         HelperMethods.WriteIntoMemoryLog("IDConfirm : Response Signal : Predefined DeviceName Matched");
                         this.connectionStatus = ConnectionStatus.Success;
+                    }
+                    else
+                    {
+                        this.connectionStatus = ConnectionStatus.Failure;
+                        this.connectionErrorCode = ConnectionErrorCode.DataTransferFailure;
                     }
                 }
                 else
@@ -513,7 +516,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
                     HelperMethods.WriteIntoMemoryLog("Sending MemCount Signal : Attempt : " + (attempts + 1));
 
                     this.SendMessage(device, BM58SignalType.MemCount);
-                    this.OnReport(device.ReadReport());
+                    this.OnReport(device.ReadReport(sleepInterval));
 
                     DateTime waitStart = DateTime.Now;
                     while (waitStart.AddMilliseconds(sleepInterval) > DateTime.Now)
@@ -572,7 +575,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
                         HelperMethods.WriteIntoMemoryLog("Sending RecordContent Signal For Mem : " + sentMemCount + "Attempt : " + (attempts + 1));
 
                         this.SendMessage(device, BM58SignalType.MemContent, sentMemCount);
-                        this.OnReport(device.ReadReport());
+                        this.OnReport(device.ReadReport(sleepInterval));
 
                         DateTime waitStart = DateTime.Now;
                         while (waitStart.AddMilliseconds(sleepInterval) > DateTime.Now)

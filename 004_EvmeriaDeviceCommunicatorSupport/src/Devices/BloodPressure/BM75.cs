@@ -264,8 +264,9 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
                 SendMessage(byteSignal5A);
                 HelperMethods.WriteIntoMemoryLog("5A Signal Sent and Sending FF signal till all data received");
                 // Keeps sending FF until 25 empty reports arrive in a row. The device is therefore
-                // only considered drained after it stops sending payload for that many polls.
-                while (additionalZeroSignals < 25)
+                // only considered drained after it stops sending payload for that many polls. A
+                // send that fails, as on an unplugged device, ends the polling.
+                while (additionalZeroSignals < 25 && connectionStatus == ConnectionStatus.Success)
                 {
                     DateTime startTime = DateTime.Now;
                     // Spins for the configured interval between polls instead of sleeping the
@@ -297,8 +298,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
             }
             catch (Exception ex)
             {
-                // The error is recorded but not thrown, so the polling loop keeps calling this
-                // until the empty-report count is reached.
+                // The error is recorded but not thrown; the polling loop stops on the failed status.
                 connectionStatus = ConnectionStatus.Failure;
                 connectionErrorCode = ConnectionErrorCode.DataTransferFailure;
                 errorMessage = ex.Message;

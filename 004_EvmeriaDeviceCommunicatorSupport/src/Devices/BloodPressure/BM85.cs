@@ -21,6 +21,11 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
 		public BloodPressureObservation ReadData()
 		{
 			Dictionary<int, List<Measure.BloodPressure>> observations = new Dictionary<int, List<Measure.BloodPressure>>();
+			this.connectionStatus = ConnectionStatus.Success;
+			this.ObservationOfMemoryZone1 = new List<Measure.BloodPressure>();
+			this.ObservationOfMemoryZone2 = new List<Measure.BloodPressure>();
+			this.receivedDeviceName.Clear();
+			this.recordContentSignal.Clear();
 			using (HidDevice device = this.Initialize())
 			{
 				if (this.connectionStatus == ConnectionStatus.Success)
@@ -82,7 +87,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
 				{
 					HelperMethods.WriteIntoMemoryLog("Sending Shake Signal : Attempt : " + (i + 1).ToString());
 					this.SendMessage(device, BM85SignalType.Shake, 0);
-					this.OnReport(device.ReadReport());
+					this.OnReport(device.ReadReport(sleepInterval));
 					DateTime dateTime = DateTime.Now;
 					// This is a busy-wait of about 80 ms for the device to settle, and it holds
 					// the thread. The same pause follows every send in the steps below.
@@ -130,7 +135,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
 					this.SendMessage(device, BM85SignalType.IDConfirm2, 0);
 					this.SendMessage(device, BM85SignalType.IDConfirm3, 0);
 					this.SendMessage(device, BM85SignalType.IDConfirm4, 0);
-					this.OnReport(device.ReadReport());
+					this.OnReport(device.ReadReport(sleepInterval));
 					DateTime dateTime = DateTime.Now;
 					while (dateTime.AddMilliseconds((double)80) > DateTime.Now)
 					{
@@ -185,8 +190,6 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
 					{
 						HelperMethods.WriteIntoMemoryLog("Sending " + iDConfirmSignal.ToString() + " : Attempt : " + (j + 1).ToString());
 						this.SendMessage(device, iDConfirmSignal, 0);
-						// This is the only read that passes a timeout (80 ms). The other steps
-						// call ReadReport() without one.
 						this.OnReport(device.ReadReport(80));
 						DateTime dateTime = DateTime.Now;
 						while (dateTime.AddMilliseconds((double)80) > DateTime.Now)
@@ -208,12 +211,16 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
 				{
 					string text = HelperMethods.ConvertBytesToString(this.receivedDeviceName.ToArray());
 					HelperMethods.WriteIntoMemoryLog("IDConfirm : Response Signal : DeviceName Recived: " + text);
-					// On a name mismatch the status is left as it was, which is Success from
-					// Shake, so the read goes on regardless.
+					// A name mismatch is another device, and the read stops.
 					if (text.Equals(this.expectedIDConfirmSignal, StringComparison.InvariantCultureIgnoreCase))
 					{
 						HelperMethods.WriteIntoMemoryLog("IDConfirm : Response Signal : Predefined DeviceName Matched");
 						this.connectionStatus = ConnectionStatus.Success;
+					}
+					else
+					{
+						this.connectionStatus = ConnectionStatus.Failure;
+						this.connectionErrorCode = ConnectionErrorCode.DataTransferFailure;
 					}
 				}
 				else
@@ -242,7 +249,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
 				{
 					HelperMethods.WriteIntoMemoryLog("Sending MemCount Signal : Attempt : " + (i + 1).ToString());
 					this.SendMessage(device, BM85SignalType.MemCount, 0);
-					this.OnReport(device.ReadReport());
+					this.OnReport(device.ReadReport(sleepInterval));
 					DateTime dateTime = DateTime.Now;
 					while (dateTime.AddMilliseconds((double)80) > DateTime.Now)
 					{
@@ -289,7 +296,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
 					{
 						HelperMethods.WriteIntoMemoryLog("Sending RecordContent Signal For Mem : " + i.ToString() + "Attempt : " + (j + 1).ToString());
 						this.SendMessage(device, BM85SignalType.MemContent, i);
-						this.OnReport(device.ReadReport());
+						this.OnReport(device.ReadReport(sleepInterval));
 						DateTime dateTime = DateTime.Now;
 						while (dateTime.AddMilliseconds((double)80) > DateTime.Now)
 						{
@@ -711,8 +718,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
 				int miniute = 0;
 				// Each record is 8 bytes: systolic-25, diastolic-25, pulse, flags+month, user
 				// bit+day, hour, minute, rhythm bit+year. A trailing partial record throws on
-				// indexing, and the empty catch below then silently drops it and every later
-				// record.
+				// indexing, and the read fails with a format error.
 				for (int i = 0; i < this.recordContentSignal.Count; i += 8)
 				{
 					Measure.BloodPressure bpData = new Measure.BloodPressure
@@ -740,8 +746,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
 					year = 2000 + shortYear;
 					bpData.IsRegularHeartbitDetacted = !this.CheckforLastBit(this.recordContentSignal[i + 7]);
 					// DateTime throws when the decoded month or day is out of range, for example
-					// month 0. The record is lost along with all records after it, and nothing is
-					// logged.
+					// month 0, and the read fails with a format error.
 					bpData.Date = new DateTime(year, month, day);
 					bpData.Time = new DateTime(year, month, day, hour, miniute, 0);
 					if (userGroup == 1)
@@ -756,6 +761,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
 			}
 			catch (Exception)
 			{
+				throw;
 			}
 		}
 

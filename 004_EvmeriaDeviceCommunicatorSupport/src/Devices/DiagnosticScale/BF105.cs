@@ -433,10 +433,10 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.DiagnosticScale
 
                 try
                 {
-                    // Line 1020 holds year, month, day, hour and minute in bytes 0 to 4, with
+                    // Line 1020 holds year after 2000, month, day, hour and minute in bytes 0 to 4, with
                     // language, unit and time mode in bytes 5 to 7. Line 1021 byte 0 is guest
                     // mode, and line 1022 bytes 0 to 4 are the device name characters.
-                    systemDate = new DateTime(dataOfAllMemoryZoneTemp[1020, 0], dataOfAllMemoryZoneTemp[1020, 1], dataOfAllMemoryZoneTemp[1020, 2], dataOfAllMemoryZoneTemp[1020, 3], dataOfAllMemoryZoneTemp[1020, 4], 0);
+                    systemDate = new DateTime(2000 + dataOfAllMemoryZoneTemp[1020, 0], dataOfAllMemoryZoneTemp[1020, 1], dataOfAllMemoryZoneTemp[1020, 2], dataOfAllMemoryZoneTemp[1020, 3], dataOfAllMemoryZoneTemp[1020, 4], 0);
                     language = General.GetLanguageForBF105(dataOfAllMemoryZoneTemp[1020, 5]);
                     unit = General.GetUnitForBF105(dataOfAllMemoryZoneTemp[1020, 6]);
                     timeMode = General.GetTimeModeForBF105(dataOfAllMemoryZoneTemp[1020, 7]);

@@ -69,7 +69,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.ECG
         /// </summary>
         private ConnectionErrorCode connectionErrorCode;
         /// <summary>
-        /// Used to store the Handle of the connected device
+        /// Used to store the Handle of the connected device; zero once it is closed
         /// </summary>
         private IntPtr devicePointer;
         private uint outbaudrate;
@@ -92,6 +92,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.ECG
         /// <returns></returns>
         public ECGObservations Download()
         {
+            ecgMeasurements = new List<ECGMeasurement>();
             InitializeConnection();
 
             if (connectionStatus == ConnectionStatus.Success)
@@ -134,6 +135,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.ECG
 
             // The handle is closed even when the connection failed.
             HIDUARTNativeMethods.HidUart_Close(devicePointer);
+            devicePointer = IntPtr.Zero;
 
             return deviceSettings;
         }
@@ -206,6 +208,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.ECG
                 SendData(databuffer, writeLength);
 
                 HIDUARTNativeMethods.HidUart_Close(devicePointer);
+                devicePointer = IntPtr.Zero;
             }
         }
         /// <summary>
@@ -239,6 +242,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.ECG
                 SendData(sendBuffer, writeLength);
 
                 HIDUARTNativeMethods.HidUart_Close(devicePointer);
+                devicePointer = IntPtr.Zero;
             }
         }
 
@@ -257,8 +261,8 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.ECG
                 uint noOfDevices = 0;
                 if (devicePointer == IntPtr.Zero)
                 {
-                    // Devices are only enumerated when no handle is held yet. A later call on the
-                    // same instance reuses the existing handle and connection status.
+                    // Devices are only enumerated when no handle is held yet. Every close clears
+                    // the handle, so a later call on the same instance opens the device again.
                     if (HIDUARTNativeMethods.HidUart_GetNumDevices(ref noOfDevices, vId, pId) == (int)NativeResult.SUCCESS && devicePointer == IntPtr.Zero)
                     {
                         for (uint index = 0; index < noOfDevices; index++)
@@ -328,7 +332,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.ECG
         {
             // Each step runs only if the previous one succeeded. The configuration is read back
             // and compared field by field, and any mismatch becomes INVALID_UART_CONFIG. Any
-            // failure closes the handle.
+            // failure closes the handle and fails the connection.
             if (resultStatus == (int)NativeResult.SUCCESS)
                 resultStatus = HIDUARTNativeMethods.HidUart_SetUartConfig(devicePointer, baudrate, data_Bits, parity, stop_Bits, flow_Control);
 
@@ -345,7 +349,12 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.ECG
             if (resultStatus == (int)NativeResult.SUCCESS)
                 resultStatus = HIDUARTNativeMethods.HidUart_SetTimeouts(devicePointer, deviceReadTimeOut, deviceWriteTimeOut);
             if (resultStatus != (int)NativeResult.SUCCESS)
+            {
                 HIDUARTNativeMethods.HidUart_Close(devicePointer);
+                devicePointer = IntPtr.Zero;
+                connectionStatus = ConnectionStatus.Failure;
+                connectionErrorCode = ConnectionErrorCode.DataTransferFailure;
+            }
         }
         /// <summary>
         /// Used to Read Data from Device
@@ -371,13 +380,16 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.ECG
 
             while (bytestoread != 0)
             {
-                int readstatus = HIDUARTNativeMethods.HidUart_Read(devicePointer, buffer, bytestoread, ref bytesreceived);
+                byte[] chunk = new byte[bytestoread];
+                int readstatus = HIDUARTNativeMethods.HidUart_Read(devicePointer, chunk, bytestoread, ref bytesreceived);
+                // A partial read lands after the bytes already read.
+                Array.Copy(chunk, 0, buffer, buffer.Length - bytestoread, bytesreceived);
                 // A failed or empty read closes the device and marks the connection as failed, and
-                // later reads in the same download also fail. The next HidUart_Read call passes
-                // the same buffer start, so partial reads are not placed at an offset.
+                // later reads in the same download also fail.
                 if (readstatus != (int)NativeResult.SUCCESS || bytesreceived == 0)
                 {
                     HIDUARTNativeMethods.HidUart_Close(devicePointer);
+                    devicePointer = IntPtr.Zero;
                     connectionStatus = ConnectionStatus.Failure;
                     return;
                 }
@@ -436,6 +448,8 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.ECG
                 // The device is given 500 ms to settle after connecting before it is asked for its
                 // configuration.
                 Thread.Sleep(500);
+                // A fresh request, so no command byte of an earlier call on this instance is sent.
+                usbRequest = new RequestData();
                 usbRequest.PacketSize = 3;
                 usbRequest.CommandCode = 32;
                 usbRequest.CommandZero = 0;
@@ -598,6 +612,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.ECG
             sendBuffer = HelperMethods.ConvertRequestToBytes(usbRequest);
             SendData(sendBuffer, writeLength);
             HIDUARTNativeMethods.HidUart_Close(devicePointer);
+            devicePointer = IntPtr.Zero;
         }
         #endregion
     }

@@ -140,11 +140,11 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.HeartRateMonitor
         /// </summary>
         public HidDevice Initialize()
         {
+            var mw = new MwBridge();
             try
             {
                 SerialSupportLib.Utility.HelperMethods.WriteIntoMemoryLog("PM62 : Initialization : Start");
 
-                var mw = new MwBridge();
 
                 UInt16 lVID = Convert.ToUInt16(vendorId, 16);
                 UInt16 lPID = Convert.ToUInt16(productId, 16);
@@ -333,9 +333,17 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.HeartRateMonitor
 
 
                     }
+                    else
+                    {
+                        // The start command did not reach the watch: nothing was read.
+                        BridgeMini.MA101_DisconnectBridge(mw);
+                        connectionStatus = ConnectionStatus.Failure;
+                        connectionErrorCode = ConnectionErrorCode.DataTransferFailure;
+                    }
                 }
                 else
                 {
+                    BridgeMini.MA101_DisconnectBridge(mw);
                     connectionStatus = ConnectionStatus.Failure;
                     connectionErrorCode = ConnectionErrorCode.NoDeviceDetected;
                 }
@@ -348,6 +356,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.HeartRateMonitor
             {
                 // The status fields are set before the rethrow, but the caller's using block never
                 // receives a device, so ReadData does not return its observation on this path.
+                BridgeMini.MA101_DisconnectBridge(mw);
                 connectionStatus = ConnectionStatus.Failure;
                 connectionErrorCode = ConnectionErrorCode.DataTransferFailure;
                 errorMessage = ex.Message;
@@ -452,8 +461,8 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.HeartRateMonitor
                 for (int i = 0; i < noOfBytesForTrainingPacket; i++)
                     msg += " " + HR_Records[0].trainingLapResultReadingPacket[i].ToString();
                 msg += "\n";
-                // The folder must already exist, or AppendAllText throws and the catch below marks
-                // the transfer as failed.
+                // AppendAllText creates the file but not its folder.
+                new System.IO.FileInfo(@"C:\Log\Log.txt").Directory.Create();
                 System.IO.File.AppendAllText(@"C:\Log\Log.txt", msg);
                 return user;
             }
