@@ -21,7 +21,7 @@ namespace Evmeria.Tests
 
         public DriverFixTests()
         {
-            string built = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"../../../../006_HealthManagerDriverFix/bin/Debug/net48");
+            string built = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"../../../../HealthManagerDriverFix/bin/Debug/net48");
             foreach (string file in new[] { "HealthManagerDriverFix.exe", "libNewdev.so" })
             {
                 File.Copy(Path.Combine(built, file), Path.Combine(installFolder, file));
