@@ -38,7 +38,7 @@ namespace HealthManagerDriverFix
         {
             if (args != null && args.Length > 0)
             {
-                if (args[0].ToString().Equals("ProlificDriver", StringComparison.InvariantCultureIgnoreCase))
+                if (args[0].Equals("ProlificDriver", StringComparison.InvariantCultureIgnoreCase))
                 {
                     bool reboot;
                     string InfPath = Application.StartupPath + "\\PL2303 Package\\ser2pl.inf";
@@ -100,7 +100,7 @@ namespace HealthManagerDriverFix
                         }
                     }
                 }
-                else if (args[0].ToString().Equals("HID-USBDevice", StringComparison.InvariantCultureIgnoreCase))
+                else if (args[0].Equals("HID-USBDevice", StringComparison.InvariantCultureIgnoreCase))
                 {
                     // Each OpenSubKey returns null when that device has never been enumerated, and
                     // Search_For_Registry_Keys skips null. These keys are opened read-only, which
@@ -121,7 +121,7 @@ namespace HealthManagerDriverFix
                     }
                     else
                     {
-                        ApplicationErrorLog(args[0].ToString());
+                        ApplicationErrorLog(args[0]);
                     }
                 }
             }
@@ -176,14 +176,14 @@ namespace HealthManagerDriverFix
                 {
                     // GetValueNames() is read again on every turn, so each name costs a full
                     // registry enumeration. The loop bound also rereads ValueCount.
-                    if (subKey.GetValueNames()[i].ToString().
+                    if (subKey.GetValueNames()[i].
                         Equals("EnhancedPowerManagementEnabled", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        Console.WriteLine(subKey.GetValueNames()[i].ToString());
+                        Console.WriteLine(subKey.GetValueNames()[i]);
                         // Writes the int 0, so the value is stored as REG_DWORD 0 whatever its
                         // type was before. Only a value that already exists is changed; none is
                         // created.
-                        subKey.SetValue(subKey.GetValueNames()[i].ToString(), 0);
+                        subKey.SetValue(subKey.GetValueNames()[i], 0);
                     }
                 }
             }
@@ -200,8 +200,8 @@ namespace HealthManagerDriverFix
             // under the startup folder. Otherwise they go under LocalApplicationData.
             // CheckForLogDirectory repeats the same test and must stay in step with it, or
             // AppendAllText targets a directory nobody created.
-            string stPath = Application.StartupPath + "\\drivers\\PL2303_Prolific_DriverInstaller_v1210.exe";
-            bool isDeploy = File.Exists(stPath);
+            string installerPath = Application.StartupPath + "\\drivers\\PL2303_Prolific_DriverInstaller_v1210.exe";
+            bool isDeploy = File.Exists(installerPath);
 
             if (isDeploy)
             {
@@ -234,8 +234,8 @@ namespace HealthManagerDriverFix
         public static void CheckForLogDirectory()
         {
             string stPath;
-            string stFileDealerPath = Application.StartupPath + "\\drivers\\PL2303_Prolific_DriverInstaller_v1210.exe";
-            bool isDeploy = File.Exists(stFileDealerPath);
+            string installerPath = Application.StartupPath + "\\drivers\\PL2303_Prolific_DriverInstaller_v1210.exe";
+            bool isDeploy = File.Exists(installerPath);
 
             if (isDeploy)
             {
@@ -243,11 +243,9 @@ namespace HealthManagerDriverFix
             }
             else
             {
-                string AppDataLogPath;
                 DirectoryInfo directoryInfo =
                                 new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
-                AppDataLogPath = directoryInfo.FullName + "\\Evmeria\\Evmeria HealthManagerPro\\Logs\\";
-                stPath = AppDataLogPath;
+                stPath = directoryInfo.FullName + "\\Evmeria\\Evmeria HealthManagerPro\\Logs\\";
             }
 
             if (!Directory.Exists(stPath))
