@@ -5,7 +5,7 @@ namespace Evmeria.HMPro.Core.Utility
     using System.Globalization;
 
     /// <summary>
-    /// Genaral declaration
+    /// General declaration
     /// </summary>
     public class GeneralDeclaration
     {
