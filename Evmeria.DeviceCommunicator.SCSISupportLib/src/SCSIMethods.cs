@@ -13,9 +13,9 @@ namespace Evmeria.DeviceCommunicator.SCSISupportLib {
     {
         public unsafe int[] GL50DataTransfer()
         {
-            ScsiDataTransferCPP.GL50 g = new ScsiDataTransferCPP.GL50();
-            int[] ecgData = new int[4096];
-            int* arr = g.ReadData();
+            ScsiDataTransferCPP.GL50 gl50 = new ScsiDataTransferCPP.GL50();
+            int[] rawData = new int[4096];
+            int* arr = gl50.ReadData();
             // Reads 4096 consecutive ints from the native pointer, unless an end marker is met
             // first.
             for (int i = 0; i < 4096; i++, arr++)
@@ -32,13 +32,13 @@ namespace Evmeria.DeviceCommunicator.SCSISupportLib {
                         // Reads each value's hex digits as decimal digits, e.g. 0x25 (37) becomes
                         // 25. A value whose hex form has a letter A-F throws here, and the catch
                         // leaves that slot at 0.
-                        ecgData[i] = Convert.ToInt32(value.ToString("X"));
+                        rawData[i] = Convert.ToInt32(value.ToString("X"));
                     }
                     else
                     {
                         // A value of 255 or more ends the read. It is stored as 255, and every
                         // later slot stays 0.
-                        ecgData[i] = 255;
+                        rawData[i] = 255;
                         break;
                     }
                 }
@@ -47,7 +47,7 @@ namespace Evmeria.DeviceCommunicator.SCSISupportLib {
 
                 }
             }
-            return ecgData;
+            return rawData;
         }
 
         /// <summary>
@@ -56,9 +56,9 @@ namespace Evmeria.DeviceCommunicator.SCSISupportLib {
         /// <returns>Array of integers, containing the raw data</returns>
         public unsafe int[] GL50EvoDataTransfer()
         {
-            ScsiDataTransferCPP.GL50 g = new ScsiDataTransferCPP.GL50();
-            int[] ecgData = new int[7360];
-            int* arr = g.ReadData();
+            ScsiDataTransferCPP.GL50 gl50 = new ScsiDataTransferCPP.GL50();
+            int[] rawData = new int[7360];
+            int* arr = gl50.ReadData();
             for (int i = 0; i < 7360; i++, arr++)
             {
                 int value = *arr;
@@ -68,11 +68,11 @@ namespace Evmeria.DeviceCommunicator.SCSISupportLib {
                     {
                         // The same hex-to-decimal reading as GL50DataTransfer, but with no divide
                         // on every eighth value.
-                        ecgData[i] = Convert.ToInt32(value.ToString("X"));
+                        rawData[i] = Convert.ToInt32(value.ToString("X"));
                     }
                     else
                     {
-                        ecgData[i] = 255;
+                        rawData[i] = 255;
                         break;
                     }
                 }
@@ -81,7 +81,7 @@ namespace Evmeria.DeviceCommunicator.SCSISupportLib {
 
                 }
             }
-            return ecgData;
+            return rawData;
         }
         /// <summary>
         /// Method to read serial number from device
@@ -91,9 +91,9 @@ namespace Evmeria.DeviceCommunicator.SCSISupportLib {
         {
             try
             {
-                ScsiDataTransferCPP.GL50 g = new ScsiDataTransferCPP.GL50();
+                ScsiDataTransferCPP.GL50 gl50 = new ScsiDataTransferCPP.GL50();
                 byte[] serialNo = new byte[10];
-                int* arr = g.ReadSerialNo();
+                int* arr = gl50.ReadSerialNo();
                 for (int i = 0; i < 10; i++, arr ++)
                 {
                     // The cast keeps only the low byte, so only a low byte of exactly 255 stops
@@ -117,7 +117,7 @@ namespace Evmeria.DeviceCommunicator.SCSISupportLib {
                     }
                 }
                 // The serial number ends at its 255 end byte or at the first unused zero byte.
-                return System.Text.Encoding.UTF8.GetString(serialNo.TakeWhile(b => b != 0 && b != 255).ToArray());
+                return Encoding.UTF8.GetString(serialNo.TakeWhile(b => b != 0 && b != 255).ToArray());
             }
             catch (Exception)
             {
@@ -130,8 +130,8 @@ namespace Evmeria.DeviceCommunicator.SCSISupportLib {
         /// </summary>
         public bool CheckIfDeviceConnected()
         {
-            ScsiDataTransferCPP.GL50 g = new ScsiDataTransferCPP.GL50();
-            return g.CheckIfDeviceIsConnected();
+            ScsiDataTransferCPP.GL50 gl50 = new ScsiDataTransferCPP.GL50();
+            return gl50.CheckIfDeviceIsConnected();
             
         }
     }
