@@ -164,7 +164,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Entity
             bool[] bits = new bool[data.Length];
             for (int i = 0; i < data.Length; i++)
             {
-                bits[i] = (data[i] == '1' ? true : false);
+                bits[i] = data[i] == '1';
             }
 
             uint parse = 0;
@@ -174,8 +174,7 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Entity
                 if (bits[i]) parse |= 1;
             }
 
-            int returnVal = Convert.ToInt32(parse);
-            return returnVal;
+            return Convert.ToInt32(parse);
         }
 
         // Validates the passed string to contains only 1's and 0's.
@@ -287,8 +286,8 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Entity
         public static decimal GetSugarInmmolL(string sugarInmgdL)
         {
             decimal molarMass = new decimal(1800, 0, 0, false, 2);
-            decimal underline = (ConversionMethods.ConvertToDecimal(sugarInmgdL) / molarMass);
-            return Math.Round(underline, 2);
+            decimal sugarInmmolL = ConversionMethods.ConvertToDecimal(sugarInmgdL) / molarMass;
+            return Math.Round(sugarInmmolL, 2);
         }
 
         public enum BM55SignalType

@@ -10,21 +10,21 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Entity
         #endregion
 
         #region Properties
-        /// <summary>
-        /// Birthday is nullable, so a date that could not be decoded can be left empty.
-        /// </summary>
         public int UserId { get; set; }
 
         public string UserInitials { get; set; }
 
         public int Height { get; set; }
 
+        /// <summary>
+        /// Gender uses the enum values 1 and 2, so a default of 0 matches neither member.
+        /// </summary>
         public General.Gender Gender { get; set; }
 
         public int ActivityLevel { get; set; }
 
         /// <summary>
-        /// Gender uses the enum values 1 and 2, so a default of 0 matches neither member.
+        /// Birthday is nullable, so a date that could not be decoded can be left empty.
         /// </summary>
         public System.DateTime? Birthday { get; set; }
 

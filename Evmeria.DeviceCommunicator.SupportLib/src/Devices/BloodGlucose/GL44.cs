@@ -536,15 +536,15 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodGlucose
         /// <summary>
         /// Gets the type of the measurement.
         /// </summary>
-        /// <param name="p">The p.</param>
+        /// <param name="mealFlag">The byte that holds the meal marker.</param>
         /// <returns>
         /// The measurement type
         /// </returns>
-        private General.MeasurementType GetMeasurementType(int p)
+        private General.MeasurementType GetMeasurementType(int mealFlag)
         {
             // Only the top two bits of the flag byte matter. For example, 0x40 gives "01000000",
             // which is Pre; "11" falls through to Sports.
-            var data = Convert.ToString(p, 2).PadLeft(8, '0');
+            var data = Convert.ToString(mealFlag, 2).PadLeft(8, '0');
             if (data.Substring(0, 2) == "00")
                 return General.MeasurementType.None;
             else if (data.Substring(0, 2) == "01")

@@ -724,8 +724,8 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
         /// </summary>
         private bool CheckforLastBit(byte byteValue)
         {
-            int num = (int)byteValue;
-            if (num >= 128)
+            int convertedValue = byteValue;
+            if (convertedValue >= 128)
             {
                 return true;
             }
@@ -738,13 +738,13 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
         /// </summary>
         private int GetValueExcludingLastBit(byte byteValue)
         {
-            int num = (int)byteValue;
-            if (num >= 128)
+            int convertedValue = byteValue;
+            if (convertedValue >= 128)
             {
-                return num - 128;
+                return convertedValue - 128;
             }
             else
-                return num;
+                return convertedValue;
         }
 
         /// <summary>
@@ -752,8 +752,8 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
         /// </summary>
         private int GetUserGroup(int byteValue)
         {
-            int num = (int)byteValue;
-            if (num >= 128)
+            int convertedValue = byteValue;
+            if (convertedValue >= 128)
             {
                 return 2;
             }

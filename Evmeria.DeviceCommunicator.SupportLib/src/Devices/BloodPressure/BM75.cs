@@ -390,55 +390,55 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
 
                             // The low 4 bits of byte 0 are the month, and its high 4 bits are the
                             // low part of the year.
-                            var date = Convert.ToString(dataOfMemoryZone1[i], 2).ToString().PadLeft(8, '0');
-                            var month = Convert.ToInt32(date.Substring(4, 4), 2);
+                            var monthBits = Convert.ToString(dataOfMemoryZone1[i], 2).PadLeft(8, '0');
+                            var month = Convert.ToInt32(monthBits.Substring(4, 4), 2);
 
 
-                            var d2 = Convert.ToString(dataOfMemoryZone1[i + 1], 2).ToString().PadLeft(8, '0');
+                            var dayBits = Convert.ToString(dataOfMemoryZone1[i + 1], 2).PadLeft(8, '0');
 
                             // The low 5 bits of byte 1 are the day, and its top 3 bits are the
                             // high part of the year. Example: byte 0 = 83 (01010011) and byte 1 =
                             // 47 (00101111) give month 3, day 15, year bits 001+0101 = 21, so
                             // 2021-03-15.
-                            var dt = Convert.ToInt32(d2.Substring(3, 5), 2);
-                            var temp = d2.Substring(0, 3) + date.Substring(0, 4);
-                            var yr = 2000 + Convert.ToInt32(temp, 2);
+                            var day = Convert.ToInt32(dayBits.Substring(3, 5), 2);
+                            var yearBits = dayBits.Substring(0, 3) + monthBits.Substring(0, 4);
+                            var year = 2000 + Convert.ToInt32(yearBits, 2);
 
                             #endregion
                             #region DateTime
                             int hh = dataOfMemoryZone1[i + 2], mm = dataOfMemoryZone1[i + 3];
                             //Time = hh (5 bits) & mm (6 bits)
-                            bloodPressureObservation.Date = new DateTime(yr, month, dt);
+                            bloodPressureObservation.Date = new DateTime(year, month, day);
                             try
                             {
                                 // If the minute is out of range, the time is kept to the hour. An
                                 // invalid hour still throws from the fallback.
-                                bloodPressureObservation.Time = new DateTime(yr, month, dt, hh, mm, 0);
+                                bloodPressureObservation.Time = new DateTime(year, month, day, hh, mm, 0);
                             }
                             catch (Exception)
                             {
-                                bloodPressureObservation.Time = new DateTime(yr, month, dt, hh, 0, 0);
+                                bloodPressureObservation.Time = new DateTime(year, month, day, hh, 0, 0);
                             }
                             #endregion
                             #region HSD & Sys
 
-                            var first8Bit = Convert.ToString(dataOfMemoryZone1[i + 4], 2).ToString().PadLeft(8, '0');
+                            var first8Bit = Convert.ToString(dataOfMemoryZone1[i + 4], 2).PadLeft(8, '0');
                             // Character index 0 of the padded string is bit 7, and index 2 is bit
                             // 5. Bit 7 set means an irregular heartbeat, so the regular flag is
                             // its inverse.
-                            bloodPressureObservation.HSDDetacted = (ConversionMethods.ConvertToInt32(first8Bit.ToString().ToArray().GetValue(2)) == 1) ? true : false;
-                            bloodPressureObservation.IsRegularHeartbitDetacted = (ConversionMethods.ConvertToInt32(first8Bit.ToString().ToArray().GetValue(0)) == 1) ? false : true;
+                            bloodPressureObservation.HSDDetacted = ConversionMethods.ConvertToInt32(first8Bit.ToArray().GetValue(2)) == 1;
+                            bloodPressureObservation.IsRegularHeartbitDetacted = ConversionMethods.ConvertToInt32(first8Bit.ToArray().GetValue(0)) != 1;
                             bloodPressureObservation.IsValidSittingPossition = !CheckForHSD(dataOfMemoryZone1[i + 4]);
                             // Negating a bool? keeps null, so the "10" pattern stays null in
                             // HSDValue.
                             bloodPressureObservation.HSDValue = !CheckForHSDHMPro(dataOfMemoryZone1[i + 4]);
 
-                            var lastBit = first8Bit.ToString().ToArray().GetValue(7).ToString();
+                            var lastBit = first8Bit.ToArray().GetValue(7).ToString();
                             // Bit 0 of byte 4 is prepended as the 9th bit of systolic. Example:
                             // byte 4 = 1 and byte 5 = 4 give "1"+"00000100" = 260. Byte 4 = 0 and
                             // byte 5 = 120 give 120.
-                            var lastpart = lastBit + Convert.ToString(dataOfMemoryZone1[i + 5], 2).ToString().PadLeft(8, '0');
-                            bloodPressureObservation.Systolic = ConversionMethods.ConvertToInt32(Convert.ToInt32(lastpart, 2));
+                            var systolicBits = lastBit + Convert.ToString(dataOfMemoryZone1[i + 5], 2).PadLeft(8, '0');
+                            bloodPressureObservation.Systolic = Convert.ToInt32(systolicBits, 2);
                             #endregion
                             bloodPressureObservation.Diastolic = dataOfMemoryZone1[i + 6];
                             bloodPressureObservation.Pulse = dataOfMemoryZone1[i + 7];
@@ -450,38 +450,38 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
                             Evmeria.DeviceCommunicator.SupportLib.Measure.BloodPressure bloodPressureObservation = new Evmeria.DeviceCommunicator.SupportLib.Measure.BloodPressure();
                             #region Month & Date
                             // Zone 2 records use the same 8-byte layout as zone 1.
-                            var date = Convert.ToString(dataOfMemoryZone2[i], 2).ToString().PadLeft(8, '0');
-                            var month = Convert.ToInt32(date.Substring(4, 4), 2);
+                            var monthBits = Convert.ToString(dataOfMemoryZone2[i], 2).PadLeft(8, '0');
+                            var month = Convert.ToInt32(monthBits.Substring(4, 4), 2);
 
 
-                            var d2 = Convert.ToString(dataOfMemoryZone2[i + 1], 2).ToString().PadLeft(8, '0');
+                            var dayBits = Convert.ToString(dataOfMemoryZone2[i + 1], 2).PadLeft(8, '0');
 
-                            var dt = Convert.ToInt32(d2.Substring(3, 5), 2);
-                            var temp = d2.Substring(0, 3) + date.Substring(0, 4);
-                            var yr = 2000 + Convert.ToInt32(temp, 2);
+                            var day = Convert.ToInt32(dayBits.Substring(3, 5), 2);
+                            var yearBits = dayBits.Substring(0, 3) + monthBits.Substring(0, 4);
+                            var year = 2000 + Convert.ToInt32(yearBits, 2);
                             #endregion
                             #region DateTime
                             int hh = dataOfMemoryZone2[i + 2], mm = dataOfMemoryZone2[i + 3];
                             //Time = hh (5 bits) & mm (6 bits)
-                            bloodPressureObservation.Date = new DateTime(yr, month, dt);
+                            bloodPressureObservation.Date = new DateTime(year, month, day);
                             try
                             {
-                                bloodPressureObservation.Time = new DateTime(yr, month, dt, hh, mm, 0);
+                                bloodPressureObservation.Time = new DateTime(year, month, day, hh, mm, 0);
                             }
                             catch (Exception)
                             {
-                                bloodPressureObservation.Time = new DateTime(yr, month, dt, hh, 0, 0);
+                                bloodPressureObservation.Time = new DateTime(year, month, day, hh, 0, 0);
                             }
                             #endregion
                             #region HSD & Sys
-                            var first8Bit = Convert.ToString(dataOfMemoryZone2[i + 4], 2).ToString().PadLeft(8, '0');
-                            bloodPressureObservation.HSDDetacted = (ConversionMethods.ConvertToInt32(first8Bit.ToString().ToArray().GetValue(2)) == 1) ? true : false;
-                            bloodPressureObservation.IsRegularHeartbitDetacted = (ConversionMethods.ConvertToInt32(first8Bit.ToString().ToArray().GetValue(0)) == 1) ? false : true;
+                            var first8Bit = Convert.ToString(dataOfMemoryZone2[i + 4], 2).PadLeft(8, '0');
+                            bloodPressureObservation.HSDDetacted = ConversionMethods.ConvertToInt32(first8Bit.ToArray().GetValue(2)) == 1;
+                            bloodPressureObservation.IsRegularHeartbitDetacted = ConversionMethods.ConvertToInt32(first8Bit.ToArray().GetValue(0)) != 1;
                             bloodPressureObservation.IsValidSittingPossition = !CheckForHSD(dataOfMemoryZone2[i + 4]);
                             bloodPressureObservation.HSDValue = !CheckForHSDHMPro(dataOfMemoryZone2[i + 4]);
-                            var lastBit = first8Bit.ToString().ToArray().GetValue(7).ToString();
-                            var lastpart = lastBit + Convert.ToString(dataOfMemoryZone2[i + 5], 2).ToString().PadLeft(8, '0');
-                            bloodPressureObservation.Systolic = ConversionMethods.ConvertToInt32(Convert.ToInt32(lastpart, 2));
+                            var lastBit = first8Bit.ToArray().GetValue(7).ToString();
+                            var systolicBits = lastBit + Convert.ToString(dataOfMemoryZone2[i + 5], 2).PadLeft(8, '0');
+                            bloodPressureObservation.Systolic = Convert.ToInt32(systolicBits, 2);
 
 
                             #endregion

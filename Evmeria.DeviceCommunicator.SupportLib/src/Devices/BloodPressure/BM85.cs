@@ -661,13 +661,13 @@ namespace Evmeria.DeviceCommunicator.SupportLib.Devices.BloodPressure
 
 		private bool CheckforLastBit(byte byteValue)
 		{
-			int intValue = (int)byteValue;
+			int intValue = byteValue;
 			return intValue >= 128;
 		}
 
 		private int GetValueExcludingLastBit(byte byteValue)
 		{
-			int intValue = (int)byteValue;
+			int intValue = byteValue;
 			if (intValue >= 128)
 			{
 				return intValue - 128;
