@@ -14,7 +14,7 @@ namespace Evmeria.Tests
     /// </summary>
     public class ClientResourceTests
     {
-        private static readonly string Source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../001_EvmeriaHMProClient/src");
+        private static readonly string Source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../Evmeria.HMPro.Client/src");
         private static readonly XNamespace Xaml = "http://schemas.microsoft.com/winfx/2006/xaml";
 
         private static IEnumerable<string> Matches(string pattern, params string[] extensions)
