@@ -80,7 +80,7 @@ namespace Evmeria.HMPro.Client
         
         private void InstallDriver()
         {
-            bool SHordsk = false;
+            bool enhancedPowerManagementEnabled = false;
             #region CHECK FOR HID DEVICE POWER MANAGEMENT
             // The version is parsed with a fixed "." separator, so the result does not depend on
             // the user's culture. Commas are turned into dots first, so "6,3" and "6.3" both give
@@ -91,22 +91,22 @@ namespace Evmeria.HMPro.Client
 
             string deviceId = "VID_04D9&PID_8010";
             // The comparison is strict: 6.2 itself and anything lower skip the registry check, and
-            // SHordsk stays false.
+            // enhancedPowerManagementEnabled stays false.
             if (windowsVersion > 6.2)
             {
                 string subKey = "SYSTEM\\CurrentControlSet\\Enum\\USB\\" + deviceId;
                 // OpenSubKey returns null when the key is absent, so the helper can receive null.
-                SHordsk = HelperMethods.SearchForHIDDeviceRegistryKeys(Microsoft.Win32.Registry.LocalMachine.OpenSubKey(subKey, false));
+                enhancedPowerManagementEnabled = HelperMethods.SearchForHIDDeviceRegistryKeys(Microsoft.Win32.Registry.LocalMachine.OpenSubKey(subKey, false));
             }
             #endregion
 
             int exitCode = -1;
 
-            // The fix tool is offered only to SH_ORDSK users whose registry check was flagged. For
-            // SH_ORDSK, the driver executable further down never runs.
-            if (SHordsk && GeneralDeclaration.UserDevicesForCurrentUser == Enumeration.DeviceClassName.DiagnosticScaleMonitor.ToString())
+            // The fix tool is offered only to scale users whose registry check was flagged. For
+            // the scale, the driver executable further down never runs.
+            if (enhancedPowerManagementEnabled && GeneralDeclaration.UserDevicesForCurrentUser == Enumeration.DeviceClassName.DiagnosticScaleMonitor.ToString())
             {
-                HelperMethods.ErrorLogforstring(GeneralDeclaration.applicationErrorLogFileName, "\nEnhanced Power Management Enabled: " + ((SHordsk) ? "True" : "False"));
+                HelperMethods.ErrorLogforstring(GeneralDeclaration.applicationErrorLogFileName, "\nEnhanced Power Management Enabled: " + ((enhancedPowerManagementEnabled) ? "True" : "False"));
                 
                 string strUtilityPath = GeneralDeclaration.CommonApplicationDataPath + @"drivers\HealthManagerDriverFix.exe";
 

@@ -61,35 +61,32 @@ namespace Evmeria.HMPro.Client.HelperClass
             {
                 var objconnect = new HelpersClass();
                 var _HttpClient = objconnect.GetHttpClientObject();
-                // params1 is the same object as objuserdetails, so the status written below is
-                // visible to the caller.
-                var params1 = objuserdetails;
                 {
                     if (ConversionMethods.ConvertToString(objuserdetails.email) != string.Empty)
-                        params1.email = ConversionMethods.ConvertToString(objuserdetails.email);
+                        objuserdetails.email = ConversionMethods.ConvertToString(objuserdetails.email);
                 }
 
-                if (params1 != null)
+                if (objuserdetails != null)
                 {
                     HttpResponseMessage response = null;
                         // Escaping keeps characters such as '+' or '&' in an address from breaking
                         // the query string. A null e-mail is sent as an empty value.
-                        response = _HttpClient.GetAsync("api/v2/accounts/rememberpassword?email=" + Uri.EscapeDataString(params1.email ?? string.Empty)).Result;
+                        response = _HttpClient.GetAsync("api/v2/accounts/rememberpassword?email=" + Uri.EscapeDataString(objuserdetails.email ?? string.Empty)).Result;
                     // Only a success status counts as a delivered mail. Any other status marks the
                     // passed-in user as InvalidUser.
                     if (response.IsSuccessStatusCode)
                     {
                         HelperMethods.ErrorLogforstring(GeneralDeclaration.applicationErrorLogFileName, DateTime.Now.TimeOfDay.ToString() + " :: ForgotPassword:Success");
                         string jsonResponseString = response.Content.ReadAsStringAsync().Result;
-                        var TextReader = new StringReader(jsonResponseString);
-                        var reader = new JsonTextReader(TextReader);
+                        var stringReader = new StringReader(jsonResponseString);
+                        var reader = new JsonTextReader(stringReader);
 
                         IsPasswordMailDelivered = true;
                     }
                     else
                     {
                         HelperMethods.ErrorLogforstring(GeneralDeclaration.applicationErrorLogFileName, DateTime.Now.TimeOfDay.ToString() + " :: ForgotPassword:Invalid");
-                        params1.userStatus = Enumeration.UserStatus.InvalidUser.ToString();
+                        objuserdetails.userStatus = Enumeration.UserStatus.InvalidUser.ToString();
                         IsPasswordMailDelivered = false;
                     }
                 }
@@ -115,20 +112,17 @@ namespace Evmeria.HMPro.Client.HelperClass
             bool IsTokenRequired = false;
             try
             {
-                // params1 aliases objuserdetails, so every assignment below changes the caller's
-                // object.
-                var params1 = objuserdetails;
                 {
                     if (ConversionMethods.ConvertToString(objuserdetails.username) != string.Empty)
-                        params1.username = ConversionMethods.ConvertToString(objuserdetails.username);
+                        objuserdetails.username = ConversionMethods.ConvertToString(objuserdetails.username);
                     if (ConversionMethods.ConvertToString(objuserdetails.password) != string.Empty)
-                        params1.password = ConversionMethods.ConvertToString(objuserdetails.password);
+                        objuserdetails.password = ConversionMethods.ConvertToString(objuserdetails.password);
 
                 }
                 var body = new Dictionary<string, string>();
                 {
-                    body.Add("username", params1.username);
-                    body.Add("password", params1.password);
+                    body.Add("username", objuserdetails.username);
+                    body.Add("password", objuserdetails.password);
                     body.Add("version", "2");
                     // offline_access asks the token endpoint to issue a refresh token as well,
                     // which RefreshToken later depends on.
@@ -158,8 +152,8 @@ namespace Evmeria.HMPro.Client.HelperClass
                 {
                     HelperMethods.ErrorLogforstring(GeneralDeclaration.applicationErrorLogFileName, DateTime.Now.TimeOfDay.ToString() + " :: Login:Success");
                     string jsonResponseString = response.Content.ReadAsStringAsync().Result;
-                    var TextReader = new StringReader(jsonResponseString);
-                    var reader = new JsonTextReader(TextReader);
+                    var stringReader = new StringReader(jsonResponseString);
+                    var reader = new JsonTextReader(stringReader);
                     var serializer = new JsonSerializer();
                     LoginAccessToken objLoginAccessToken = serializer.Deserialize<LoginAccessToken>(reader);
 
@@ -167,33 +161,33 @@ namespace Evmeria.HMPro.Client.HelperClass
                     // is treated as a failed login.
                     if (objLoginAccessToken != null)
                     {
-                        params1.AccessToken = objLoginAccessToken.access_token;
+                        objuserdetails.AccessToken = objLoginAccessToken.access_token;
                         // Stored globally because UploadData and RefreshToken take the token from
                         // GeneralDeclaration rather than from the returned object.
                         GeneralDeclaration.UserAccessToken = objLoginAccessToken.access_token;
-                        params1.refresh_token = objLoginAccessToken.refresh_token;
-                        params1.expires_in = objLoginAccessToken.expires_in;
-                        params1.userStatus = Enumeration.UserStatus.Active.ToString();
+                        objuserdetails.refresh_token = objLoginAccessToken.refresh_token;
+                        objuserdetails.expires_in = objLoginAccessToken.expires_in;
+                        objuserdetails.userStatus = Enumeration.UserStatus.Active.ToString();
                         // The sign-in name is kept as Email because RefreshToken sends it as the
                         // username field.
-                        GeneralDeclaration.Email = params1.username;
+                        GeneralDeclaration.Email = objuserdetails.username;
                         GeneralDeclaration.RefreshToken = objLoginAccessToken.refresh_token;
                     }
                     else
                     {
                         HelperMethods.ErrorLogforstring(GeneralDeclaration.applicationErrorLogFileName, DateTime.Now.TimeOfDay.ToString() + " :: Login:" + Enumeration.UserStatus.InvalidUser.ToString());
-                        params1.userStatus = Enumeration.UserStatus.InvalidUser.ToString();
-                        params1.AccessToken = "";
+                        objuserdetails.userStatus = Enumeration.UserStatus.InvalidUser.ToString();
+                        objuserdetails.AccessToken = "";
                     }
                 }
                 else
                 {
                     HelperMethods.ErrorLogforstring(GeneralDeclaration.applicationErrorLogFileName, DateTime.Now.TimeOfDay.ToString() + " :: Login:" + Enumeration.UserStatus.InvalidUser.ToString());
-                    params1.userStatus = Enumeration.UserStatus.InvalidUser.ToString();
-                    params1.AccessToken = "";
+                    objuserdetails.userStatus = Enumeration.UserStatus.InvalidUser.ToString();
+                    objuserdetails.AccessToken = "";
                 }
 
-                return params1;
+                return objuserdetails;
             }
             catch (Exception ex)
             {
@@ -336,8 +330,8 @@ namespace Evmeria.HMPro.Client.HelperClass
             if (response.IsSuccessStatusCode)
             {
                 string jsonResponseString = response.Content.ReadAsStringAsync().Result;
-                var TextReader = new StringReader(jsonResponseString);
-                var reader = new JsonTextReader(TextReader);
+                var stringReader = new StringReader(jsonResponseString);
+                var reader = new JsonTextReader(stringReader);
                 var serializer = new JsonSerializer();
                 LoginAccessToken objLoginAccessToken = serializer.Deserialize<LoginAccessToken>(reader);
 

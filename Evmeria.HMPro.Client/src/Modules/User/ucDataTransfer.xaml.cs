@@ -71,7 +71,7 @@ namespace Evmeria.HMPro.Client.Modules.User
         /// Reads all stored readings from the model whose enum value is given as a string. The
         /// reading is then shaped into DataTransferDetails for upload.
         /// </summary>
-        private DataTransferDetails StatDataTransfer(string deviceName, int userOnDevice , string unit = "")
+        private DataTransferDetails StartDataTransfer(string deviceName, int userOnDevice , string unit = "")
         {
             Core.Entity.DataTransferDetails dataTransferData = new Core.Entity.DataTransferDetails();
             // Numeric strings parse by value, so "12" becomes the member whose value is 12. This
@@ -261,7 +261,7 @@ namespace Evmeria.HMPro.Client.Modules.User
             // The class must be set before any call to ConnectionErrorMessage, which picks its
             // wording from dataTransferDetails.deviceClassName.
             dataTransferDetails.deviceClassName = Enumeration.DeviceClassName.BloodPressureMonitor;
-            string TogLbl = "0";
+            string measurementCount = "0";
             DeviceCommunicator.SupportLib.HelperMethods.CommonMethods.WriteLog("Evmeria Healthmanager Pro");
             if (response.ConnectionStatus == ConnectionStatus.Success)
             {
@@ -329,7 +329,7 @@ namespace Evmeria.HMPro.Client.Modules.User
 
                         userMeasurement.TotalMeasurements = userMeasurement.BPMeasurementstoupload.Count;
                         dataTransferDetails.BPTransferedDataForAllUsers.Add(userMeasurement);
-                        TogLbl = userMeasurement.TotalMeasurements.ToString();
+                        measurementCount = userMeasurement.TotalMeasurements.ToString();
                     }
 
                     // This runs even when the selected slot had no readings, with a count of "0".
@@ -337,7 +337,7 @@ namespace Evmeria.HMPro.Client.Modules.User
                     // BtnUpload_Click.
                     string strMsg = string.Empty;
                     strMsg = App.Current.Resources["TransferSuccess1"].ToString() + "\n\n" + App.Current.Resources["TransferSuccess2"].ToString();
-                    strMsg = strMsg.Replace("[VAL1]", System.Convert.ToString(TogLbl));
+                    strMsg = strMsg.Replace("[VAL1]", measurementCount);
 
                     HelperMethods.ErrorLogforstring(GeneralDeclaration.applicationErrorLogFileName, strMsg);
                     App.ShowHideBusyIndicator(false);
@@ -426,7 +426,7 @@ namespace Evmeria.HMPro.Client.Modules.User
         private DataTransferDetails ProcessDiagnosticScaleData(DiagnosticScaleObservation diagnosticScaleObservation, int userOnDevice)
         {
             //Prepare data transfer list
-            string TogLbl = "0";
+            string measurementCount = "0";
             dataTransferDetails = new DataTransferDetails();
             dataTransferDetails.ScaleTransferedDataForAllUsers = new List<AllUsersScaleTransferedData>();
             dataTransferDetails.connStatus = (Enumeration.ConnectionStatus)diagnosticScaleObservation.ConnectionStatus;
@@ -480,10 +480,10 @@ namespace Evmeria.HMPro.Client.Modules.User
                         // nothing is uploaded even though the status stays OK.
                         if (userMeasurement.TotalMeasurements > 0)
                             dataTransferDetails.ScaleTransferedDataForAllUsers.Add(userMeasurement);
-                        TogLbl = userMeasurement.TotalMeasurements.ToString();
+                        measurementCount = userMeasurement.TotalMeasurements.ToString();
                         string strMsg = string.Empty;
                         strMsg = App.Current.Resources["TransferSuccess1"].ToString() + "\n\n" + App.Current.Resources["TransferSuccess2"].ToString();
-                        strMsg = strMsg.Replace("[VAL1]", System.Convert.ToString(TogLbl));
+                        strMsg = strMsg.Replace("[VAL1]", measurementCount);
                         HelperMethods.ErrorLogforstring(GeneralDeclaration.applicationErrorLogFileName, strMsg);
                     }
                     else
@@ -533,7 +533,7 @@ namespace Evmeria.HMPro.Client.Modules.User
         private DataTransferDetails ProcessBloodGlucoseData(BloodGlucoseObservation bloodGlucoseReponse, int userOnDevice , string unit)
         {
             //Prepare data transfer list
-            string TogLbl = "0";
+            string measurementCount = "0";
             dataTransferDetails = new DataTransferDetails();
             dataTransferDetails.connStatus = (Enumeration.ConnectionStatus)bloodGlucoseReponse.ConnectionStatus;
             dataTransferDetails.connErrorCode = (Enumeration.ConnectionErrorCode)bloodGlucoseReponse.ConnectionErrorCode;
@@ -549,7 +549,7 @@ namespace Evmeria.HMPro.Client.Modules.User
                 else
                 {
                     // A null AllObservations reaches this loop and throws. The catch in
-                    // StatDataTransfer turns that into the transfer-failure message.
+                    // StartDataTransfer turns that into the transfer-failure message.
                     foreach (KeyValuePair<int, List<BloodGlucose>> observation in bloodGlucoseReponse.AllObservations)
                     {
 
@@ -568,10 +568,10 @@ namespace Evmeria.HMPro.Client.Modules.User
                 if (observationDs != null && observationDs.Any())
                 {
                     dataTransferDetails.glucoseMeasurementList = PrepareMeasurementsFromRecivedGlucoseData(observationDs, deviceId, unit);
-                    TogLbl = dataTransferDetails.glucoseMeasurementList.Count.ToString();
+                    measurementCount = dataTransferDetails.glucoseMeasurementList.Count.ToString();
                     string strMsg = string.Empty;
                     strMsg = App.Current.Resources["TransferSuccess1"].ToString() + "\n\n" + App.Current.Resources["TransferSuccess2"].ToString();
-                    strMsg = strMsg.Replace("[VAL1]", System.Convert.ToString(TogLbl));
+                    strMsg = strMsg.Replace("[VAL1]", measurementCount);
                     HelperMethods.ErrorLogforstring(GeneralDeclaration.applicationErrorLogFileName, strMsg);
                 }
                 else
@@ -610,7 +610,7 @@ namespace Evmeria.HMPro.Client.Modules.User
                 bloodPressureMeasurement.Diastolic = bp.Diastolic;
                 // .Value throws InvalidOperationException if the library leaves Systolic or
                 // Diastolic null. That aborts the whole batch through the catch in
-                // StatDataTransfer.
+                // StartDataTransfer.
                 bloodPressureMeasurement.MAD = GeneralMethods.CalculateMADValue(bloodPressureMeasurement.Systolic.Value, bloodPressureMeasurement.Diastolic.Value);
                 bloodPressureMeasurement.Pulse = bp.Pulse;
 
@@ -619,19 +619,19 @@ namespace Evmeria.HMPro.Client.Modules.User
                 // HID-connected BC58 and BM58, and BM70, report both flags as plain booleans.
                 if (isHIDDevice == true || deviceId == Convert.ToInt32(Enumeration.Devices.BM70))
                 {
-                    bloodPressureMeasurement.HeartRhythmDisturbance = (bp.IsRegularHeartbitDetacted) ? false : true;
-                    bloodPressureMeasurement.RestIndicator = (bp.IsValidSittingPossition) ? false : true;
+                    bloodPressureMeasurement.HeartRhythmDisturbance = !bp.IsRegularHeartbitDetacted;
+                    bloodPressureMeasurement.RestIndicator = !bp.IsValidSittingPossition;
                 }
                 else if (deviceId == Convert.ToInt32(Enumeration.Devices.BM55) || deviceId == Convert.ToInt32(Enumeration.Devices.BM75) || deviceId == Convert.ToInt32(Enumeration.Devices.BM85))
                 {
-                    bloodPressureMeasurement.HeartRhythmDisturbance = (bp.IsRegularHeartbitDetacted) ? false : true;
+                    bloodPressureMeasurement.HeartRhythmDisturbance = !bp.IsRegularHeartbitDetacted;
                     // For these models a null HSDValue stays null instead of being read as a bad
                     // position.
-                    bloodPressureMeasurement.RestIndicator = (bp.HSDValue == null) ? null : (bool?)(bp.HSDValue.Value ? false : true);
+                    bloodPressureMeasurement.RestIndicator = !bp.HSDValue;
                 }
                 else if (deviceId == Convert.ToInt32(Enumeration.Devices.BC80))
                 {
-                    bloodPressureMeasurement.HeartRhythmDisturbance = (bp.IsRegularHeartbitDetacted) ? false : true;
+                    bloodPressureMeasurement.HeartRhythmDisturbance = !bp.IsRegularHeartbitDetacted;
                     // BC80 readings carry no position data, so only the heartbeat flag is set.
                     bloodPressureMeasurement.RestIndicator = null;
                 }
@@ -688,7 +688,7 @@ namespace Evmeria.HMPro.Client.Modules.User
                     type1BodyAnalysis.upperBodyFat = Convert.ToDouble(ds.UpperBodyFat);
                     type1BodyAnalysis.upperBodyMuscle = Convert.ToDouble(ds.UpperBodyMuscles);
                     diagnosticScaleMeasurement.type1BodyAnalysis = type1BodyAnalysis;
-                    if (deviceId == 25)
+                    if (deviceId == Convert.ToInt32(Enumeration.Devices.BF105))
                     {
                         diagnosticScaleMeasurement.id = GeneralMethods.DateTimeToUnix(ds.Date);
                     }
@@ -725,11 +725,11 @@ namespace Evmeria.HMPro.Client.Modules.User
                 // Each library measurement type maps to a meal timing. Any other type is uploaded
                 // with no meal marker.
                 if (bg.MeasurementType == MeasurementType.Pre)
-                    bloodGlucoseMeasurement.mealMarker = Convert.ToInt32(Convert.ToInt16(Enumeration.GlucoseMealTiming.FASTING));
+                    bloodGlucoseMeasurement.mealMarker = Convert.ToInt32(Enumeration.GlucoseMealTiming.FASTING);
                 else if (bg.MeasurementType == MeasurementType.Post)
-                    bloodGlucoseMeasurement.mealMarker = Convert.ToInt32(Convert.ToInt16(Enumeration.GlucoseMealTiming.POST_PRANDIAL));
+                    bloodGlucoseMeasurement.mealMarker = Convert.ToInt32(Enumeration.GlucoseMealTiming.POST_PRANDIAL);
                 else if (bg.MeasurementType == MeasurementType.None)
-                    bloodGlucoseMeasurement.mealMarker = Convert.ToInt32(Convert.ToInt16(Enumeration.GlucoseMealTiming.RANDOM));
+                    bloodGlucoseMeasurement.mealMarker = Convert.ToInt32(Enumeration.GlucoseMealTiming.RANDOM);
                 else
                     bloodGlucoseMeasurement.mealMarker = null;
                 // The id is the reading's Unix timestamp. itemUpdate is the upload moment.
@@ -776,7 +776,7 @@ namespace Evmeria.HMPro.Client.Modules.User
                     // Process* methods compare its string form with the AllObservations keys.
                     selectedmemory = CmbUnit.SelectedValue.ToString();
                     // Text is the display string, for example "BC80 / BC85" for a combined entry.
-                    // The enum Id is read separately from SelectedValue when StatDataTransfer is
+                    // The enum Id is read separately from SelectedValue when StartDataTransfer is
                     // called.
                     deviceName = Cmbdevices.Text.ToString();
 
@@ -809,7 +809,7 @@ namespace Evmeria.HMPro.Client.Modules.User
                         // key makes ToString throw, which the catch below turns into the
                         // transfer-failure message.
                         strMsg = strMsg.Replace("[VAL2]", App.Current.Resources[deviceName].ToString());
-                        strMsg = strMsg.Replace("[VAL]", System.Convert.ToString(selectedmemory));
+                        strMsg = strMsg.Replace("[VAL]", selectedmemory);
                         App.ShowHideBusyIndicator(false); //for maintaining log message order
                         HelperMethods.ErrorLogforstring(GeneralDeclaration.applicationErrorLogFileName, strMsg);
                         dataTransferValidation = App.ShowYesNoMsg(strMsg, deviceName);
@@ -830,7 +830,7 @@ namespace Evmeria.HMPro.Client.Modules.User
 
                         // userOnDevice is always 0 here. For glucose with several keys, only key 0
                         // can be picked in ProcessBloodGlucoseData.
-                        dataTransferDetailsObj = StatDataTransfer(Cmbdevices.SelectedValue.ToString(), 0, CmbUnit.SelectedValue.ToString());
+                        dataTransferDetailsObj = StartDataTransfer(Cmbdevices.SelectedValue.ToString(), 0, CmbUnit.SelectedValue.ToString());
                         if (dataTransferDetailsObj.connStatus == Enumeration.ConnectionStatus.OK)
                         {
                             Client.HelperClass.HelpersClass helperClass = new Client.HelperClass.HelpersClass();
@@ -896,7 +896,7 @@ namespace Evmeria.HMPro.Client.Modules.User
                 App.messageBoxHelpIcon = CustomMessageBox.MessageBoxIcon.Info;
                 App.ShowErrorMsg(strErrorMsg, "");
                 // Only the message text with the time of day is logged here, while
-                // StatDataTransfer logs the full exception.
+                // StartDataTransfer logs the full exception.
                 HelperMethods.ErrorLogforstring(GeneralDeclaration.applicationErrorLogFileName, DateTime.Now.TimeOfDay.ToString() + " :: Exception DataTransfer:" + ex.Message.ToString());
             }
         }
@@ -1171,7 +1171,7 @@ namespace Evmeria.HMPro.Client.Modules.User
                 dtdata1.DeviceClass = Enumeration.DeviceClassName.BloodPressureMonitor.ToString();
                 dtdata1.id = (int)Enumeration.Devices.BC80;
                 // One entry covers both models. Its Id stays BC80, so either one is read through
-                // the BC80 branch of StatDataTransfer.
+                // the BC80 branch of StartDataTransfer.
                 dtdata1.Name = (Enumeration.Devices.BC80.ToString() + " / " + Enumeration.Devices.BC85.ToString());
                 List<Units> memory1 = new List<Units>();
                 memory1 = GetMemoryUnits("DiagnosticScaleMonitor", "2", 1);
