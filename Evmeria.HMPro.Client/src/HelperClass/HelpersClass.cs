@@ -355,7 +355,7 @@ namespace Evmeria.HMPro.Client.HelperClass
         {
             string driverName = string.Empty;
             string driverPath = string.Empty;
-            bool isHIDDevice = false;
+            bool enhancedPowerManagementEnabled = false;
             List<string> missingDevices = new List<string>();
             List<Enumeration.Devices> mobileDevices = new List<Enumeration.Devices>();
             if (selectedDeviceClass == Enumeration.DeviceClassName.BloodGlucoseMonitor)
@@ -363,7 +363,7 @@ namespace Evmeria.HMPro.Client.HelperClass
                 var deviceList = GeneralDeclaration.UserDevicesForCurrentUser;
                 if (deviceList != null)
                 {
-                    missingDevices.Add(((Enumeration.Devices)52).ToString());
+                    missingDevices.Add(Enumeration.Devices.GL32.ToString());
                     driverName = GeneralDeclaration.GLDriverName;
                     driverPath = GeneralDeclaration.CommonApplicationDataPath + @"drivers\" + GeneralDeclaration.gldriverFileName;
                 }
@@ -384,14 +384,14 @@ namespace Evmeria.HMPro.Client.HelperClass
                 double Currentversion = Convert.ToDouble(HelperMethods.GetCurrentWindowsVersion().Replace(",", "."), NumberInfo);
                 driverName = GeneralDeclaration.BMDriverName;
                 driverPath = GeneralDeclaration.CommonApplicationDataPath + @"drivers\" + GeneralDeclaration.bpdriverFileName;
-                string HIDDevice = @"VID_04D9&PID_8010";
+                string usbVidAndPid = @"VID_04D9&PID_8010";
 
                 // The scale device is looked up in the registry only above version 6.2. On 6.2 or
-                // lower, isHIDDevice stays false and no prompt is shown.
+                // lower, enhancedPowerManagementEnabled stays false and no prompt is shown.
                 if (Currentversion > 6.2)
                 {
                     // The key is opened read-only, because the second argument is false.
-                    isHIDDevice = HelperMethods.SearchForHIDDeviceRegistryKeys(Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum\USB\" + HIDDevice, false));
+                    enhancedPowerManagementEnabled = HelperMethods.SearchForHIDDeviceRegistryKeys(Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum\USB\" + usbVidAndPid, false));
                 }
             }
 
@@ -423,7 +423,7 @@ namespace Evmeria.HMPro.Client.HelperClass
             if (selectedDeviceClass == Enumeration.DeviceClassName.DiagnosticScaleMonitor)
             {
                 GeneralDeclaration.UserDevicesForCurrentUser = Enumeration.DeviceClassName.DiagnosticScaleMonitor.ToString();
-                if (isHIDDevice)
+                if (enhancedPowerManagementEnabled)
                 {
                     DriverInformation driverinfo = new DriverInformation();
                     driverinfo.DeviceName = new List<string>();
@@ -454,7 +454,7 @@ namespace Evmeria.HMPro.Client.HelperClass
             if (selectedDeviceClass == Enumeration.DeviceClassName.BloodGlucoseMonitor)
             {
                 GeneralDeclaration.UserDevicesForCurrentUser = Enumeration.DeviceClassName.BloodGlucoseMonitor.ToString();
-                missingDevices.Add(((Enumeration.Devices)52).ToString());
+                missingDevices.Add(Enumeration.Devices.GL32.ToString());
                 driverName = GeneralDeclaration.GLDriverName;
                 driverPath = GeneralDeclaration.CommonApplicationDataPath + @"drivers\" + GeneralDeclaration.gldriverFileName;
             }

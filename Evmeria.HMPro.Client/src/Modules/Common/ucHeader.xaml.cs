@@ -39,7 +39,7 @@ namespace Evmeria.HMPro.Client.Modules.Common
             cmbCulture.ItemsSource = languageList;
             cmbCulture.DisplayMemberPath = "value";
             cmbCulture.SelectedValuePath = "id";
-            string machineculture = GeneralDeclaration.UserMachineCultureInfo.Name.ToString();
+            string machineculture = GeneralDeclaration.UserMachineCultureInfo.Name;
             if (GeneralDeclaration.supportedCulture.Contains(machineculture))
             {
                 // Setting SelectedValue raises SelectionChanged, so loading also applies this

@@ -778,7 +778,7 @@ namespace Evmeria.HMPro.Client.Modules.User
                     // Text is the display string, for example "BC80 / BC85" for a combined entry.
                     // The enum Id is read separately from SelectedValue when StartDataTransfer is
                     // called.
-                    deviceName = Cmbdevices.Text.ToString();
+                    deviceName = Cmbdevices.Text;
 
                     //Check if isHIDDevice
                     isHIDDevice = false;
@@ -897,7 +897,7 @@ namespace Evmeria.HMPro.Client.Modules.User
                 App.ShowErrorMsg(strErrorMsg, "");
                 // Only the message text with the time of day is logged here, while
                 // StartDataTransfer logs the full exception.
-                HelperMethods.ErrorLogforstring(GeneralDeclaration.applicationErrorLogFileName, DateTime.Now.TimeOfDay.ToString() + " :: Exception DataTransfer:" + ex.Message.ToString());
+                HelperMethods.ErrorLogforstring(GeneralDeclaration.applicationErrorLogFileName, DateTime.Now.TimeOfDay.ToString() + " :: Exception DataTransfer:" + ex.Message);
             }
         }
 
@@ -934,26 +934,26 @@ namespace Evmeria.HMPro.Client.Modules.User
             {
                 if (deviceName == Enumeration.Devices.BG64.ToString() || deviceName == Enumeration.Devices.BF100.ToString() || deviceName == Enumeration.Devices.BF480.ToString())
                 {
-                    string usbVidAndBluetooth = "VID_04D9&PID_8010";
+                    string usbVidAndPid = "VID_04D9&PID_8010";
                     // OpenSubKey is read-only and returns null when the key is absent. That null
                     // goes to SearchForHIDDeviceRegistryKeys as is.
                     if (OSVersion > 6.2) //Win 8,10
-                        _enhancedPowerMgmtEnabledinRegistry = HelperMethods.SearchForHIDDeviceRegistryKeys(Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum\USB\" + usbVidAndBluetooth + @"", false));
+                        _enhancedPowerMgmtEnabledinRegistry = HelperMethods.SearchForHIDDeviceRegistryKeys(Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum\USB\" + usbVidAndPid + @"", false));
                 }
                 else
                 {
                     // HID-connected BC58 and BM58 share this registry key with BM85 and BM55.
                     if (isHIDDevice == true || deviceName == Enumeration.Devices.BM85.ToString() || deviceName == Enumeration.Devices.BM55.ToString())
                     {
-                        string usbVidAndBluetooth = "VID_0C45&PID_7406";
+                        string usbVidAndPid = "VID_0C45&PID_7406";
                         if (OSVersion > 6.2) //Win 8,10
-                            _enhancedPowerMgmtEnabledinRegistry = HelperMethods.SearchForHIDDeviceRegistryKeys(Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum\USB\" + usbVidAndBluetooth + @"", false));
+                            _enhancedPowerMgmtEnabledinRegistry = HelperMethods.SearchForHIDDeviceRegistryKeys(Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum\USB\" + usbVidAndPid + @"", false));
                     }
                 }
             }
 
             //This variable is used to check if update was successful or unsuccessful.
-            int isUpdateSuccessful = -1;
+            int updateExitCode = -1;
 
 
             //This if will check if update in driver is required or not.
@@ -971,7 +971,7 @@ namespace Evmeria.HMPro.Client.Modules.User
                 {
                     //Ask for confirmation from user if driver updater program is present.
                     HelperMethods.ErrorLogforstring(GeneralDeclaration.applicationErrorLogFileName, "\nUpdate Utility Found.");
-                    // If the user declines, isUpdateSuccessful stays -1 and the transfer still
+                    // If the user declines, updateExitCode stays -1 and the transfer still
                     // continues in BtnUpload_Click.
                     if (App.ShowYesNoMsg(Convert.ToString(App.Current.Resources["Rollback_PL2303Driver_Confirmation"]), ""))
                     {
@@ -1017,7 +1017,7 @@ namespace Evmeria.HMPro.Client.Modules.User
                                 // This blocks the UI thread until the updater exits, so the busy
                                 // indicator does not repaint meanwhile.
                                 driversUpdater.WaitForExit();
-                                isUpdateSuccessful = driversUpdater.ExitCode;
+                                updateExitCode = driversUpdater.ExitCode;
                             }
                         }
                         catch (Exception ex)
@@ -1046,12 +1046,12 @@ namespace Evmeria.HMPro.Client.Modules.User
 
             // -1 means the updater never started or threw before it exited. Any other value is its
             // exit code.
-            if (!(isUpdateSuccessful == -1))
-                HelperMethods.ErrorLogforstring(GeneralDeclaration.applicationErrorLogFileName, "\nUpdate process completed with exit code: " + isUpdateSuccessful.ToString());
+            if (!(updateExitCode == -1))
+                HelperMethods.ErrorLogforstring(GeneralDeclaration.applicationErrorLogFileName, "\nUpdate process completed with exit code: " + updateExitCode.ToString());
 
 
             //Show apporiate messaage if the driver was updated with a successful exit code. This message is for user to retry data transfer again.
-            if (_enhancedPowerMgmtEnabledinRegistry == true && isUpdateSuccessful == 0)
+            if (_enhancedPowerMgmtEnabledinRegistry == true && updateExitCode == 0)
             {
                 App.ShowOkMsg(Convert.ToString(App.Current.Resources["DriversFixed_ReconnectDevice"]));
                 HelperMethods.ErrorLogforstring(GeneralDeclaration.applicationErrorLogFileName, "\nReconnect Device.");

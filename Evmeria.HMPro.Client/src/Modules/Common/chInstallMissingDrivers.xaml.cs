@@ -62,7 +62,7 @@ namespace Evmeria.HMPro.Client.Modules.Common
                 // row but shows no link.
                 if (driverInfo.DeviceName.Count > 0)
                 {
-                    string devicename = driverInfo.DeviceName[0].ToString();
+                    string devicename = driverInfo.DeviceName[0];
 
                     if (devicename == "BC58" ||
                         devicename == "BM58" ||

@@ -98,7 +98,7 @@ namespace Evmeria.HMPro.Client.Modules.User
         /// </summary>
         public void NavigateToPage(UserControl objUsercontrol)
         {
-            App.MainPageNavigationBorder.Child = (UIElement)objUsercontrol;
+            App.MainPageNavigationBorder.Child = objUsercontrol;
         }
         #endregion Events
 
